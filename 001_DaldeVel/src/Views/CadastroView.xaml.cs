@@ -1,0 +1,20 @@
+using DaldeVel.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DaldeVel.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CadastroView : ContentPage
+    {
+        CadastroViewModel vm;
+        public CadastroView()
+        {
+            InitializeComponent ();
+            // Must run after InitializeComponent, which assigns the Pagina field from the XAML;
+            // before it, Pagina is still null.
+            vm = new CadastroViewModel(ref Pagina);
+            BindingContext = vm;
+        }
+    }
+}

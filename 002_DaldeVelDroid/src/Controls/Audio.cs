@@ -1,0 +1,22 @@
+using Android.App;
+using Android.Media;
+using DaldeVel.Controls;
+
+namespace DaldeVel.Droid.Controls
+{
+    /// <summary>
+    /// Plays the bundled bmoto sound once per call through the application context.
+    /// </summary>
+    public class Audio : IAudio
+    {
+        MediaPlayer _mediaPlayer;
+        public bool PlayAudio()
+        {
+            // Each call makes a new player and drops the reference to the previous one.
+            _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.bmoto);
+            _mediaPlayer.Start();
+
+            return true;
+        }
+    }
+}
