@@ -1,8 +1,4 @@
-using DaldeVel.DataBase;
-using DaldeVel.Principal;
 using DaldeVel.Controls;
-using DaldeVel.DataBase;
-using DaldeVel.DataBase.Entities;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,3 @@
-using I9RestaurantView.HelperClass;
-using I9RestaurantView.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

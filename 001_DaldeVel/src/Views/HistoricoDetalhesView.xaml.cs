@@ -1,5 +1,4 @@
 using DaldeVel.Models;
-using DaldeVel.Uteis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using DaldeVel.Controls;
-using DaldeVel.Model;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

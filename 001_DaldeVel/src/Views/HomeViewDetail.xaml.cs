@@ -8,10 +8,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using DaldeVel.Models;
-using DaldeVel.Services.Helpers;
+using static DaldeVel.Services.Helpers;
 using Xamarin.Essentials;
 using DaldeVel.Services;
-using DaldeVel.Services.Dtos;
 using DaldeVel.Controls;
 
 namespace DaldeVel.Views

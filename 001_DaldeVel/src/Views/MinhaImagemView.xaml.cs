@@ -1,7 +1,7 @@
 using FFImageLoading.Forms;
 using DaldeVel.Controls;
 using DaldeVel.Services;
-using DaldeVel.Services.Helpers;
+using static DaldeVel.Services.Helpers;
 using DaldeVel.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using System;

@@ -7,6 +7,8 @@ namespace DaldeVel.Views.Cadastro {
 		/// <summary>
 		/// Fields bind to U on the inherited BindingContext; the host must set it before these
 		/// entries show data.
+		/// InitializeComponent builds the XAML tree, including the CNPJ mask behavior; without it
+		/// the view stays empty.
 		/// </summary>
 		public CadastroEmpresa () {
 			InitializeComponent ();
