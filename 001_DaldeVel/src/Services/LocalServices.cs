@@ -34,15 +34,15 @@ namespace DaldeVel.Services
         //Salva a configuração
         public Task<int> SaveConfigAsync()
         {
-            // The ID is forced to 1, so the check below always updates the single config row and
-            // never inserts.
+            // The ID is forced to 1, so there is a single config row: inserted the first time,
+            // replaced after that.
             Helpers.LocalConfig.ID = 1;
 
             //Grava no SQLlite
             var config = Helpers.LocalConfig;
             if (config.ID != 0)
             {
-                return Database.UpdateAsync(config);
+                return Database.InsertOrReplaceAsync(config);
             }
             else
             {

@@ -75,11 +75,11 @@ namespace DaldeVel.ViewModels
             Carregando = true;
             try
             {
-                var rq = await WebServices.GetDeliveryHomeAsync(delivery.Id);
+                var rq = await WebServices.GetDeliveryHomeAsync(delivery.Id_delivery);
                 if (rq.RequestStatus == Request.Status.Ok)
                 {
                     var del = rq.Dados;
-                    var addresses = await WebServices.GetDeliveryAddress(delivery.Id);
+                    var addresses = await WebServices.GetDeliveryAddress(delivery.Id_delivery);
                     del.Addresses = addresses.Dados;
                     await PopupNavigation.Instance.PushAsync(new ListaEnderecosView(del));
                 }

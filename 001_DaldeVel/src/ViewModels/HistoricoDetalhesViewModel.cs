@@ -87,8 +87,7 @@ namespace DaldeVel.ViewModels
             }
         }
         /// <summary>
-        /// Entries whose Id_delivery is 0 are ignored silently. Note that the requests use info.Id,
-        /// not Id_delivery.
+        /// Entries whose Id_delivery is 0 are ignored silently.
         /// </summary>
         private async void AbrirDelivery(Pagamento info)
         {
@@ -98,7 +97,7 @@ namespace DaldeVel.ViewModels
 
                 if (info.Id_delivery != 0)
                 {
-                    var rqDelivery = await WebServices.GetDeliveryHomeAsync(info.Id);
+                    var rqDelivery = await WebServices.GetDeliveryHomeAsync(info.Id_delivery);
                     // Only Error is caught here; an Empty response continues and uses its Dados.
                     if (rqDelivery.RequestStatus == Request.Status.Error)
                     {
@@ -111,7 +110,7 @@ namespace DaldeVel.ViewModels
                     // resumed on the shared home screen and the stack pops to root.
                     if (del.Situacao > 2)
                     {
-                        var rqAddresses = await WebServices.GetDeliveryAddress(info.Id);
+                        var rqAddresses = await WebServices.GetDeliveryAddress(info.Id_delivery);
                         if (rqAddresses.RequestStatus == Request.Status.Ok)
                         {
                             del.Addresses = rqAddresses.Dados;

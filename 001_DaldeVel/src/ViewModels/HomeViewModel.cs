@@ -240,10 +240,7 @@ namespace DaldeVel.ViewModels
                 // success it finishes the delivery and moves to the next one in the list.
                 if (step == MyDelivery.GetAddressCount - 1) //Concluir A ultima entrega
                 {
-                    // The first argument here is a Posicao value, but SetStatusWeb reads its first
-                    // parameter as a point index. The same value is also sent to the server as the
-                    // point text.
-                    switch (await SetStatusWeb(MyDelivery.GetAddress(CurrentAddress).Posicao, 3, step * 100 + 1, true))
+                    switch (await SetStatusWeb(step, 3, step * 100 + 1, true))
                     {
                         case RetrunStatus.Sucesso:
                             await DisplayAlert($"Entrega concluida com sucesso");
