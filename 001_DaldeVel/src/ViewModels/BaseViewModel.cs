@@ -151,7 +151,7 @@ namespace DaldeVel.ViewModels
             await Application.Current.MainPage.Navigation.PopAsync(animation);
         }
 
-        public static async Task DisplayAlert(string title, string message, string cancel)
+        public static async Task DisplayAlert(string title, string message, string cancel = "OK")
         {
             await Application.Current.MainPage.DisplayAlert(title, message, cancel);
         }

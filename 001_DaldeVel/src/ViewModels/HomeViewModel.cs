@@ -14,6 +14,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Maps;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace DaldeVel.ViewModels
 {
