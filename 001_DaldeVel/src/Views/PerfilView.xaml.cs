@@ -1,3 +1,4 @@
+using DaldeVel.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -12,6 +13,13 @@ namespace DaldeVel.Views
         public PerfilView()
         {
             InitializeComponent();
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            // O view model troca a foto desta imagem depois de enviar uma nova.
+            (BindingContext as PerfilViewModel)?.SetImg(ref Img);
         }
     }
 }
