@@ -14,5 +14,8 @@ namespace Rg.Plugins.Popup.Pages
             get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
         }
+
+        /// <summary>False: the back button closes the popup (not a modal page's pop).</summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }
