@@ -13,7 +13,7 @@ namespace DaldeVel
 {
     public partial class App : Application
     {
-        public static readonly string UrlBase = "https://courier-app.example/";
+        public static readonly string UrlBase = Environment.GetEnvironmentVariable("DALDEVEL_URL") ?? "https://courier-app.example/";
 
         public static readonly string AppLink = "app://daldevel/";
 

@@ -66,7 +66,7 @@ namespace DaldeVel.Services
             {
                 using (HttpClient httpClient = new HttpClient())
                 {
-                    var url = "https://viacep.com.br/ws/" + CEP + "/json";
+                    var url = (Environment.GetEnvironmentVariable("DALDEVEL_CEP_URL") ?? "https://viacep.com.br/") + "ws/" + CEP + "/json";
                     HttpResponseMessage httpResponse = await httpClient.GetAsync(url);
 
                     JsonSerializerSettings settings = new JsonSerializerSettings
@@ -345,10 +345,11 @@ namespace DaldeVel.Services
 
         public static async Task<Request<bool>> PostRecoveryPass(string email)
         {
-            var ret = new Request<bool>();
-            ret.RequestStatus = Request.Status.Error;
-            await Task.Delay(1);
-            return ret;
+            var multiContent = new MultipartFormDataContent();
+
+            multiContent.Add(new StringContent(email), "email");
+
+            return await SaveRequest<bool>("postrecoverypass", multiContent);
         }
 
         public static async Task<Veiculo> RegisterVehicle(Veiculo veiculo, System.IO.Stream Doc)
