@@ -2,6 +2,7 @@ using Android.App;
 using Android.Media;
 using DaldeVel.Controls;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DaldeVel.Droid.Controls.Audio))]
 namespace DaldeVel.Droid.Controls
 {
     /// <summary>

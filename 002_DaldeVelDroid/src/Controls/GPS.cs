@@ -2,6 +2,7 @@ using Android.Content;
 using DaldeVel.Controls;
 using Plugin.CurrentActivity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DaldeVel.Droid.Controls.GPS))]
 namespace DaldeVel.Droid.Controls
 {
     /// <summary>

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Widget;
 using DaldeVel.Controls;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DaldeVel.Droid.Controls.Message))]
 namespace DaldeVel.Droid.Controls
 {
     /// <summary>

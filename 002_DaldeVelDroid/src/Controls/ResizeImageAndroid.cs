@@ -7,6 +7,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Stream = System.IO.Stream;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DaldeVel.Droid.Controls.ResizeImageAndroid))]
 namespace DaldeVel.Droid.Controls
 {
     /// <summary>

@@ -6,6 +6,7 @@ using DaldeVel.Controls;
 using System;
 using System.Security;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DaldeVel.Droid.Controls.StartService))]
 namespace DaldeVel.Droid.Controls
 {
     [Service(Exported = false, Name = "com.valretro.daldevel.StartService")]
