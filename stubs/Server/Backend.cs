@@ -536,9 +536,9 @@ public class Backend
         try
         {
             if (v.StartsWith('[') && JsonNode.Parse(v) is JsonArray a) return $"[{a.Count}]";
-            if (v.StartsWith('{') && JsonNode.Parse(v) is JsonObject o)
-                return "{" + string.Join(",", new[] { "id", "Id", "Email", "Situacao", "Progresso", "Placa", "descricao", "Latitude", "Longitude", "versao" }
-                    .Where(k => o[k] != null).Select(k => $"{k}:{o[k].ToJsonString(Db.Json)}")) + "}";
+            var keys = new[] { "id", "Id", "Email", "Situacao", "Progresso", "Placa", "descricao", "Latitude", "Longitude", "versao" };
+            if (v.StartsWith('{') && JsonNode.Parse(v) is JsonObject o && keys.Any(k => o[k] != null))
+                return "{" + string.Join(",", keys.Where(k => o[k] != null).Select(k => $"{k}:{o[k].ToJsonString(Db.Json)}")) + "}";
         }
         catch (Exception) { }
         return v.Length > 60 ? v[..57] + "..." : v;
