@@ -68,8 +68,11 @@ namespace Android.App
         public void CreateNotificationChannel(NotificationChannel channel)
         {
             lock (channels)
-                if (!channels.ContainsKey(channel.Id))
-                    channels[channel.Id] = channel;
+            {
+                if (channels.ContainsKey(channel.Id)) return;
+                channels[channel.Id] = channel;
+            }
+            PhoneState.Show($"[notification] channel {channel.Name} ({channel.Importance})");
         }
 
         public void Notify(int id, Notification notification)

@@ -173,10 +173,14 @@ namespace Xamarin.Forms.Platform.Android
             // pages and every page or view that joins them.
             application.PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName == nameof(Application.MainPage)) Phone.EnableTree(application.MainPage);
+                if (e.PropertyName == nameof(Application.MainPage)) Phone.Enable(application.MainPage);
             };
-            application.DescendantAdded += (s, e) => Phone.EnableTree(e.Element);
-            Phone.EnableTree(application.MainPage);
+            // Raised for each element of an added subtree.
+            application.DescendantAdded += (s, e) =>
+            {
+                if (e.Element is VisualElement v) v.IsPlatformEnabled = true;
+            };
+            Phone.Enable(application.MainPage);
             application.SendStart();
             CheckForAppLink(Intent);
         }

@@ -60,16 +60,19 @@ namespace Android.Stand
 
         /// <summary>Marks root and every element under it as shown by the platform (IsPlatformEnabled),
         /// which lets their queued DisplayAlerts through.</summary>
-        public static void EnableTree(Element root)
+        public static void EnableTree(Element root) => OnMain(() =>
+        {
+            Enable(root);
+            return 0;
+        });
+
+        /// <summary>EnableTree on the calling thread (where the app changed its tree).</summary>
+        internal static void Enable(Element root)
         {
             if (root == null) return;
-            OnMain(() =>
-            {
-                if (root is VisualElement v) v.IsPlatformEnabled = true;
-                foreach (var e in root.Descendants())
-                    if (e is VisualElement d) d.IsPlatformEnabled = true;
-                return 0;
-            });
+            if (root is VisualElement v) v.IsPlatformEnabled = true;
+            foreach (var e in root.Descendants())
+                if (e is VisualElement d) d.IsPlatformEnabled = true;
         }
 
         /// <summary>The renderer the registry names for the element's type (ExportRenderer), made once
