@@ -23,19 +23,13 @@ namespace Android.App
     {
         public Intent Intent { get; set; }
 
-        public bool IsFinishing { get; private set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState) { }
 
         protected virtual void OnNewIntent(Intent intent) { }
 
         public virtual void OnBackPressed() => Finish();
 
-        public void Finish()
-        {
-            IsFinishing = true;
-            Phone.OnFinished(this);
-        }
+        public void Finish() => Phone.OnFinished(this);
 
         public bool MoveTaskToBack(bool nonRoot)
         {
