@@ -108,6 +108,9 @@ static class Program
     static void Act(string cmd, string arg)
     {
         var s = new Screen();
+        // An open dialog takes the touches (back cancels it).
+        if (Alerts.Open.Count > 0 && !"yes no answer back notifications notification shortcut link".Split(' ').Contains(cmd))
+            throw new PhoneError("an alert is open: yes, no, answer TEXT or back");
         switch (cmd)
         {
             case "tap": s.Tap(arg); break;
@@ -163,7 +166,8 @@ static class Program
                 (Screen.Chain().OfType<FlyoutPage>().FirstOrDefault() ?? throw new PhoneError("no menu on this screen")).IsPresented = true;
                 break;
             case "back":
-                if (Screen.Chain().OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented) is FlyoutPage open)
+                if (Alerts.Open.Count > 0) Alert().Answer(false);
+                else if (Screen.Chain().OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented) is FlyoutPage open)
                     open.IsPresented = false;
                 else if (!DroidPhone.BackPressed())
                     finished = true;
@@ -230,6 +234,7 @@ static class Program
             Run(() =>
             {
                 foreach (var p in Screen.Roots()) DroidPhone.EnableTree(p);
+                new Screen(); // and their renderers made (the map's)
             });
             if (finished || (MainLoop.IsIdle(0) && inflight <= 0)) break;
         }

@@ -143,9 +143,13 @@ class Screen
             case Map m: MapState(m); break;
             case ContentPage cp: Walk(cp.Content); break;
             case ContentView cv: Walk(cv.Content); break;
+            case Grid g:
+                var kids = g.Children.Where(c => c.IsVisible && !ZeroRow(g, c)).ToList();
+                for (int i = 0; i < kids.Count; i++)
+                    if (!kids.Skip(i + 1).Any(c => Covers(c, kids[i]))) Walk(kids[i]);
+                break;
             case Layout l:
-                foreach (var c in ((ILayoutController)l).Children)
-                    if (!(l is Grid g && c is View cv && ZeroRow(g, cv))) Walk(c);
+                foreach (var c in ((ILayoutController)l).Children) Walk(c);
                 break;
             default:
                 // Images (Image, CachedImage) only when they can be tapped.
@@ -163,6 +167,13 @@ class Screen
             if (!(g.RowDefinitions[i].Height.IsAbsolute && g.RowDefinitions[i].Height.Value <= 0)) return false;
         return true;
     }
+
+    /// <summary>A later Grid child drawn over a whole cell range with an opaque background hides what is under it.</summary>
+    static bool Covers(View top, View under) =>
+        top.BackgroundColor.A >= 1 && top.Margin == default(Thickness) && top.WidthRequest < 0 && top.HeightRequest < 0
+        && top.HorizontalOptions.Alignment == LayoutAlignment.Fill && top.VerticalOptions.Alignment == LayoutAlignment.Fill
+        && Grid.GetRow(top) <= Grid.GetRow(under) && Grid.GetRow(top) + Grid.GetRowSpan(top) >= Grid.GetRow(under) + Grid.GetRowSpan(under)
+        && Grid.GetColumn(top) <= Grid.GetColumn(under) && Grid.GetColumn(top) + Grid.GetColumnSpan(top) >= Grid.GetColumn(under) + Grid.GetColumnSpan(under);
 
     /// <summary>The list's header, its rows through their templated cells (numbered across the screen), its footer.</summary>
     void List(ListView lv)
@@ -217,8 +228,8 @@ class Screen
         Line(c == null ? "[map]" : $"[map] centre {LL(c)} radius {map.CameraRadius:0}m");
         if (map == null) return;
         foreach (var k in map.Markers)
-            Add(m, $"[marker] {k.IconAsset} {k.Title}{(k.IsInfoWindowShown ? $" ({k.Snippet})" : "")} at {LL(k.Position)}", k);
-        foreach (var p in map.Polylines)
+            Add(m, $"[marker] {k.IconAsset} {Flat(k.Title)}{(k.IsInfoWindowShown ? $" ({Flat(k.Snippet)})" : "")} at {LL(k.Position)}", k);
+        foreach (var p in map.Polylines.Where(p => p.Points.Count > 0))
             Line($"[route] colour #{p.Color:X8} width {p.Width} points: {string.Join(" ", p.Points.Select(LL))}");
     }
 
