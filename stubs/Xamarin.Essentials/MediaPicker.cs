@@ -12,7 +12,9 @@ namespace Xamarin.Essentials
                 await Permissions.RequestAsync<Permissions.Camera>();
             if (PhoneState.NextPicture == null)
                 return null;
-            var path = Path.Combine(FileSystem.CacheDirectory, Guid.NewGuid().ToString("N") + Path.GetExtension(PhoneState.NextPicture));
+            // In a folder of its own under the cache, as Essentials does: the app copies it to the cache by its name.
+            var path = Path.Combine(Directory.CreateDirectory(Path.Combine(FileSystem.CacheDirectory, "camera")).FullName,
+                Guid.NewGuid().ToString("N") + Path.GetExtension(PhoneState.NextPicture));
             File.Copy(PhoneState.NextPicture, path);
             return new FileResult(path);
         }

@@ -11,6 +11,8 @@ namespace Android.Stand
     public static class Alerts
     {
         static readonly List<OpenAlert> open = new List<OpenAlert>();
+        // MessagingCenter keeps its subscribers weakly: this one must live as long as the app.
+        static readonly object me = new object();
 
         /// <summary>Oldest first; answered ones are removed.</summary>
         public static IReadOnlyList<OpenAlert> Open
@@ -21,7 +23,6 @@ namespace Android.Stand
         /// <summary>Called by Forms.Init: a page's alert, prompt and action sheet messages become dialogs.</summary>
         internal static void Listen()
         {
-            var me = new object();
             MessagingCenter.Subscribe<Page, AlertArguments>(me, Page.AlertSignalName, (page, a) =>
                 // An alert with only a cancel button ("OK") answers false whichever way it closes.
                 Add(new OpenAlert(a.Title, a.Message, a.Accept, a.Cancel, false, null, (ok, text) => a.SetResult(ok && a.Accept != null))));
