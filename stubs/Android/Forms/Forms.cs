@@ -98,8 +98,7 @@ namespace Xamarin.Forms
 
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
 
-            public IIsolatedStorageFile GetUserStoreForApplication() =>
-                throw new NotSupportedException("No image cache on this phone: nothing is drawn.");
+            public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 
             public void OpenUriAction(Uri uri) => Xamarin.Essentials.PhoneState.Show($"[browser] {uri}");
 
