@@ -65,6 +65,8 @@ static class Program
             Show(before);
         }
         screen.Flush();
+        // The phone is switched off: the app's services and timers end with it.
+        Environment.Exit(0);
         return 0;
     }
 
@@ -117,6 +119,7 @@ static class Program
             case "type":
                 {
                     var (f, text) = s.Field<InputView>(arg);
+                    Enabled(f);
                     // Typed as a keyboard does, one character at a time (masks format as it goes).
                     f.Text = "";
                     foreach (var c in text)
@@ -124,7 +127,7 @@ static class Program
                     break;
                 }
             case "enter":
-                switch (s.Field<InputView>(arg).Item1)
+                switch (Enabled(s.Field<InputView>(arg).Item1))
                 {
                     case Entry e: e.SendCompleted(); break;
                     case Editor e: e.SendCompleted(); break;
@@ -140,7 +143,7 @@ static class Program
             case "pick":
                 {
                     var (p, item) = s.Field<Picker>(arg, (p, item) => p.Items.Any(i => Has(i, item)));
-                    p.SelectedIndex = p.Items.IndexOf(p.Items.First(i => Has(i, item)));
+                    Enabled(p).SelectedIndex = p.Items.IndexOf(p.Items.First(i => Has(i, item)));
                     break;
                 }
             case "toggle":
