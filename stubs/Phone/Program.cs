@@ -177,7 +177,15 @@ static class Program
                 break;
             case "yes": Alert().Answer(true); break;
             case "no": Alert().Answer(false); break;
-            case "answer": Alert().AnswerText(arg); break;
+            case "answer":
+                {
+                    var a = Alert();
+                    if (a.Buttons != null) // an action sheet: the button named
+                        a.AnswerText(a.Buttons.FirstOrDefault(b => Has(b, arg)) ?? throw new PhoneError("no button " + arg));
+                    else if (a.IsPrompt) a.AnswerText(arg);
+                    else throw new PhoneError("the alert asks no text: yes or no");
+                    break;
+                }
             case "notifications":
                 foreach (var n in DroidPhone.Notifications)
                     screen.WriteLine($"[notification] {n.Title}: {n.Text}{(n.Ongoing ? " (ongoing)" : "")}"
