@@ -31,19 +31,11 @@ class Screen
 
     public Screen()
     {
-        var page = Roots().Last();
-        var tools = new List<ToolbarItem>();
-        string title = null;
-        TabbedPage tabs = null;
-        for (;;)
-        {
-            tools.AddRange(page.ToolbarItems);
-            if (page is NavigationPage n && n.CurrentPage != null) page = n.CurrentPage;
-            else if (page is FlyoutPage f) page = f.IsPresented ? f.Flyout : f.Detail;
-            else if (page is TabbedPage t && t.CurrentPage != null) { title ??= t.Title; tabs = t; page = t.CurrentPage; }
-            else break;
-        }
-        title ??= page.Title;
+        var chain = Chain().ToList();
+        var page = chain.Last();
+        var tools = chain.SelectMany(p => p.ToolbarItems).ToList();
+        var tabs = chain.OfType<TabbedPage>().LastOrDefault();
+        var title = tabs != null ? tabs.Title : page.Title;
         Line($"== {(string.IsNullOrEmpty(title) ? page.GetType().Name : title)} ==");
         if (tools.Count > 0)
         {
@@ -79,6 +71,7 @@ class Screen
         for (var p = Roots().Last(); p != null;)
         {
             yield return p;
+            // NavigationPage: its current page; FlyoutPage: the flyout once opened, else the detail; TabbedPage: the tab shown.
             p = p is NavigationPage n ? n.CurrentPage : p is FlyoutPage f ? (f.IsPresented ? f.Flyout : f.Detail) : (p as TabbedPage)?.CurrentPage;
         }
     }
