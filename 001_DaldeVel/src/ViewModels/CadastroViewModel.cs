@@ -239,11 +239,14 @@ namespace DaldeVel.ViewModels
             }
         }
 
-        public CadastroViewModel(ref ContentView Pagina)
+        public CadastroViewModel(ref ContentView Pagina, User conta = null)
         {
             pagina = Pagina;
             Carregando = false;
-            U = new User();
+            // Uma conta não concluída (do login) continua com seus dados, e-mail e CPF já são dela.
+            U = conta ?? new User();
+            emailSalvo = conta?.Email;
+            cpfSalvo = conta?.Pf_cpf;
             Titulo = titulos[0];
         }
     }

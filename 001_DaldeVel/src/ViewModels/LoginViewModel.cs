@@ -106,7 +106,7 @@ namespace DaldeVel.ViewModels
                             //Conta nao concluida
                             var c = await DisplayAlert("Ooops", "Sua conta não está concluida ainda, use o campo 'Criar Conta' para concluir seu cadastro\nDesejacontinuar o cadastro agora?", "Sim", "Não");
                             if (c)
-                                await App.Current.MainPage.Navigation.PushAsync(new CadastroView());
+                                await App.Current.MainPage.Navigation.PushAsync(new CadastroView(user));
                         }
                         break;
 
@@ -260,7 +260,7 @@ namespace DaldeVel.ViewModels
                                     //Conta não concluida 
                                     var c = await DisplayAlert("Ooops", "Sua conta não está concluida, finalize o cadastro antes de continuar \nDesejacontinuar o cadastro agora?", "Sim", "Não");
                                     if (c)
-                                        await App.Current.MainPage.Navigation.PushAsync(new CadastroView());
+                                        await App.Current.MainPage.Navigation.PushAsync(new CadastroView(user));
                                 }
                             }
                             else if (user.ID == 0)

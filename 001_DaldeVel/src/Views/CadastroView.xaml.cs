@@ -8,12 +8,12 @@ namespace DaldeVel.Views
     public partial class CadastroView : ContentPage
     {
         CadastroViewModel vm;
-        public CadastroView()
+        public CadastroView(Models.User conta = null)
         {
             InitializeComponent ();
             // Must run after InitializeComponent, which assigns the Pagina field from the XAML;
             // before it, Pagina is still null.
-            vm = new CadastroViewModel(ref Pagina);
+            vm = new CadastroViewModel(ref Pagina, conta);
             BindingContext = vm;
         }
     }
