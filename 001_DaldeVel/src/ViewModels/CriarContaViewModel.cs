@@ -186,8 +186,7 @@ namespace DaldeVel.ViewModels
                           else if (user.Tipo_usuario == 3)
                           {
                               Helpers.CurrentUser = user;
-                              await SecureStorage.SetAsync("email", user.Email);
-                              await SecureStorage.SetAsync("pass", U.Senha);
+                              Helpers.LoginDados(user.Email, user.Senha, Helpers.DadosAcao.Gravar);
                               if (await DisplayAlert("Quase tudo pronto", "Deseja cadastrar seu veículo agora?", "Sim", "Não"))
                               {
                                   // MainPage is replaced before the push, so the vehicle screen
