@@ -13,6 +13,7 @@ namespace DaldeVel.ViewModels
 
         public AjustesViewModel()
         {
+            AbrirTela = Services.Helpers.LocalConfig.AbrirTela;
             CarregarLocal();
         }
 
