@@ -205,6 +205,8 @@ static class Program
                     ?? throw new PhoneError("no shortcut " + arg)).Uri));
                 break;
             case "link": DroidPhone.OpenLink(new Uri(arg)); break;
+            // The push service replaces the app's token (OnTokenRefresh).
+            case "token": Plugin.FirebasePushNotification.FirebasePushNotificationManager.Initialize(null, true, false); break;
             default: throw new PhoneError("unknown command: " + cmd);
         }
     }

@@ -1,6 +1,9 @@
 // Stands for Plugin.AppShortcuts: the launcher's app shortcuts (the phone lists Shortcuts and
-// opens a tapped one's Uri as a link).
+// opens a tapped one's Uri as a link). The launcher keeps them across the app's starts (a file in
+// the phone's data folder).
+using System.Text.Json;
 using Plugin.AppShortcuts.Icons;
+using Xamarin.Essentials;
 
 namespace Plugin.AppShortcuts.Icons
 {
@@ -33,7 +36,10 @@ namespace Plugin.AppShortcuts
     public class AppShortcutsImplementation
     {
         /// <summary>The app's shortcuts as the launcher keeps them.</summary>
-        public List<Shortcut> Shortcuts { get; } = new List<Shortcut>();
+        public List<Shortcut> Shortcuts { get; } = File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<List<Shortcut>>(File.ReadAllText(FilePath)) : new List<Shortcut>();
+
+        static string FilePath => Path.Combine(PhoneState.DataFolder, "shortcuts.json");
 
         public Task<List<Shortcut>> GetShortcuts()
         {
@@ -44,7 +50,10 @@ namespace Plugin.AppShortcuts
         public Task AddShortcut(Shortcut shortcut)
         {
             lock (Shortcuts)
+            {
                 Shortcuts.Add(shortcut);
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(Shortcuts));
+            }
             return Task.CompletedTask;
         }
     }
