@@ -8,7 +8,7 @@ namespace DaldeVel.Tests
     /// <summary>J23: the head's photo resize (ResizeImageAndroid) on real pictures.</summary>
     public class HeadRulesTests
     {
-        static string Picture(int width, int height, SKEncodedImageFormat format, int exifOrientation = 0)
+        internal static string Picture(int width, int height, SKEncodedImageFormat format, int exifOrientation = 0)
         {
             using var bitmap = new SKBitmap(width, height);
             using (var canvas = new SKCanvas(bitmap))
