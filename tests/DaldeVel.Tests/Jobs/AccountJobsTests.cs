@@ -140,6 +140,7 @@ public class AccountJobsTests
         Assert.Contains("== TermoView ==", Seen(output, "tap Avançar", 10));
         Assert.Contains("ALERT Quase tudo pronto: Deseja cadastrar seu veículo agora?", Seen(output, "tap Li e Concordo"));
         Assert.Contains("ALERT Lembre-se!: Você precisa ter um veículo ativo", Seen(output, "yes", 7));
+        Assert.DoesNotContain("CapturePhotoAsync THREW", output); // the head's resize took both photos
 
         var maria = User(s, "maria@daldevel.test");
         Assert.Equal(0, (int)maria["Conta_status"]);
@@ -159,7 +160,7 @@ public class AccountJobsTests
         using var s = new ServerFixture();
         var home = PhoneRun.NewHome();
         var output = Phone(s, LogIn() + "link app://daldevel/CriarContaView\ntap Finalizar\nyes\n"
-            + "type Nome Paula Nova\ntype CPF 52998224725\ntype RG 334445556\ntype CNH 22233344455\ntype Celular 11966665555\n"
+            + "type Nome Paula Nova\ntype CPF 52998224725\ntype RG 334445556\ntype CNH 22233344455\ntype Razão Social Paula ME\ntype Celular 11966665555\n"
             + "type Email paula@daldevel.test\ntype Senha abc\ntype Confirme abc\ntap Finalizar\nyes\n"
             + "type Senha segredo9\ntype Confirme segredo9\ntap Finalizar\nyes\n"
             + $"camera {Photo()}\ntap Tire uma foto\ntap Foto da CNH\ntap Finalizar\nyes\n"
@@ -176,6 +177,7 @@ public class AccountJobsTests
         var paula = User(s, "paula@daldevel.test");
         Assert.Equal("862.883.667-57", (string)paula["Pf_cpf"]);
         Assert.Equal(3, (int)paula["Tipo_usuario"]);
+        Assert.Equal("Paula ME", (string)paula["pj_rasao_social"]);
         Assert.Contains($"cnh-{paula["Id"]}.jpg", s.GetState("uploads").AsArray().Select(u => (string)u["Name"]));
 
         // The next start logs the new account in by itself.
