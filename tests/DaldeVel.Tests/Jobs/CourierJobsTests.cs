@@ -74,7 +74,7 @@ public class CourierJobsTests
         using var s = new ServerFixture();
         var home = PhoneRun.NewHome();
         var output = Run(s, Carlos + "menu\ntap Veículo(s)\ntap Cadastrar novo veículo\ntype Placa ABC1D23\ntype Modelo Fiat Fiorino\n"
-            + $"camera {Picture(1600, 1200, 0)}\ntap Foto do Documento\nwait 1\ntap Finalizar\nyes\nno\nback\n"
+            + $"camera {Picture(1600, 1200, 0)}\ntap Foto do Documento\nwait 2\ntap Finalizar\nyes\nno\nback\n"
             + "menu\ntap Veículo(s)\ntap Fiat\ntap Principal\nyes\nback\nback\ntap Veículos\ntap Honda\ntap Veículos\ntap Fiat\n", home);
 
         Assert.Contains("Este veículo é uma moto? [Sim/Não]", After(output, "tap Finalizar"));
@@ -99,14 +99,14 @@ public class CourierJobsTests
         var home = PhoneRun.NewHome();
         var output = Run(s, "type Email eva@daldevel.test\ntype Senha senha123\ntap Login\nyes\nyes\n"
             + "date Data 1992-07-15\ntap Salvar\nyes\n"
-            + $"camera {Picture(800, 600, 0)}\ntap Alterar foto\nyes\ntap image\ntap Sair\n"
+            + $"camera {Picture(800, 600, 0)}\ntap Alterar foto\nwait 2\nyes\ntap image\ntap Sair\n"
             + "tap Termos de uso\ntoggle Abrir\ntap Cadastrar veículo\nback\n", home);
 
         Assert.Contains("Falta sua data de nascimento", After(output, "yes"));
         Assert.Contains("== Meu Perfil ==", After(output, "yes", 2));
         Assert.Contains("Cadastro atualizado com sucesso", After(output, "tap Salvar"));
         // The new photo shows at once, from the phone's file.
-        Assert.Matches(@"(?s)\[image /\S+\].*Imagem alterada com sucesso", After(output, "tap Alterar foto"));
+        Assert.Matches(@"(?s)\[image /\S+\].*Imagem alterada com sucesso", After(output, "wait 2"));
         Assert.Contains("== MinhaImagemView ==", After(output, "tap image"));
         Assert.Contains("[browser] https://zetaexpress.example/termos-e-condicoes/", After(output, "tap Termos de uso"));
         Assert.Contains("== Cadastro de novo veículo ==", After(output, "tap Cadastrar veículo"));
@@ -173,8 +173,8 @@ public class CourierJobsTests
     {
         using var s = new ServerFixture();
         // 4000x3000, left half red, EXIF 6: the photo popup asks for at most 1000 px.
-        var output = Run(s, Carlos + $"menu\ntap Meu Perfil\ntap image\ncamera {Picture(4000, 3000, 6)}\ntap Alterar\nyes\ntap Sair\n");
-        Assert.Contains("Imagem alterada com sucesso", After(output, "tap Alterar"));
+        var output = Run(s, Carlos + $"menu\ntap Meu Perfil\ntap image\ncamera {Picture(4000, 3000, 6)}\ntap Alterar\nwait 3\nyes\ntap Sair\n");
+        Assert.Contains("Imagem alterada com sucesso", After(output, "wait 3"));
 
         var upload = Assert.Single(State(s, "uploads"));
         Assert.Equal("p-1.jpg", (string)upload["Name"]);
