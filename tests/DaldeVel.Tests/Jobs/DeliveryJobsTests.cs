@@ -82,7 +82,7 @@ public class DeliveryJobsTests
     }
 
     [Fact]
-    public void J7_offer_shows_with_sound_and_map_another_courier_first_is_told_cancel_twice_refuses_slide_accepts()
+    public async Task J7_offer_shows_with_sound_and_map_another_courier_first_is_told_cancel_twice_refuses_slide_accepts()
     {
         using var s = new ServerFixture();
         // Diego takes offer 101 while it is on carlos's screen.
@@ -96,7 +96,7 @@ public class DeliveryJobsTests
                 }
         });
         var output = Run(s, Searching + "wait 1\nslide\nyes\ntap Cancelar\ntap Cancelar\nslide\nno\n");
-        diego.Wait();
+        await diego;
 
         var offer = After(output, "yes");
         foreach (var seen in new[] { "[sound] bmoto", "[vibrate]", "[marker] store.png ID:101 0: Avenida Paulista 1578",
