@@ -123,7 +123,7 @@ public class AccountJobsTests
             + "type Senha segredo1\ntype Confirme segredo2\ntap Avançar\nyes\ntype Confirme segredo1\ntap Avançar\nyes\n"
             + "type Email maria@daldevel.test\ntap Avançar\n"
             + "type CEP 99999999\nunfocus CEP\nyes\ntype CEP 01310100\nunfocus CEP\ntype Numero 200\ntap Avançar\n"
-            + $"type CPF 12345678909\ntype RG 223334445\ntype CNH 11122233344\ncamera {Photo()}\ntap Tire uma foto\ntap Foto da CNH\n"
+            + $"type CPF 12345678909\ntype RG 223334445\ntype CNH 11122233344\ncamera {Photo()}\ntap Tire uma foto\ntap Foto da CNH\nwait 1\n"
             + "tap Avançar\nyes\ntype CPF 71428793860\ntap Avançar\n"
             + "type Banco 341\ntype Agência 1234\ntype Conta 55555\ntap Avançar\ntype Razão Social Maria Entregas ME\ntap Avançar\n"
             + "tap Li e Concordo\nno\nyes\n");
@@ -163,7 +163,7 @@ public class AccountJobsTests
             + "type Nome Paula Nova\ntype CPF 52998224725\ntype RG 334445556\ntype CNH 22233344455\ntype Razão Social Paula ME\ntype Celular 11966665555\n"
             + "type Email paula@daldevel.test\ntype Senha abc\ntype Confirme abc\ntap Finalizar\nyes\n"
             + "type Senha segredo9\ntype Confirme segredo9\ntap Finalizar\nyes\n"
-            + $"camera {Photo()}\ntap Tire uma foto\ntap Foto da CNH\ntap Finalizar\nyes\n"
+            + $"camera {Photo()}\ntap Tire uma foto\ntap Foto da CNH\nwait 1\ntap Finalizar\nyes\n"
             + "type CPF 86288366757\ntap Finalizar\nno\nyes\n", home);
 
         Assert.Contains("== Criar Conta ==", Seen(output, "link app://daldevel/CriarContaView"));
