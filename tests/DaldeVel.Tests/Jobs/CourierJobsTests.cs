@@ -127,7 +127,7 @@ public class CourierJobsTests
         using var s = new ServerFixture();
         var now = DateTime.Now;
         var prev = now.AddMonths(-1);
-        var output = Run(s, Carlos + Accept101 + "menu\ntap Histórico de Entregas\ntap A CAMINHO\nno\n"
+        var output = Run(s, Carlos + Accept101 + "tap Aguardo no Ponto 0\nmenu\ntap Histórico de Entregas\ntap A CAMINHO\nno\n"
             + $"menu\ntap Histórico de Entregas\npick Selecione {Calendario.Meses[prev.Month - 1].Nome}\n"
             + (prev.Year != now.Year ? $"yes\npick Ano {prev.Year}\n" : "")
             + $"tap 1\nback\npick Ano {prev.Year - 1}\nyes\n");

@@ -105,7 +105,7 @@ public class DeliveryJobsTests
             Assert.Contains(seen, offer);
         Saw(output, ("slide", 1, "ALERT Ooops: Outro entregador já confirmou essa entrega primeiro"), ("yes", 2, "Para: Cartório Brigadeiro"),
             ("tap Cancelar", 1, "[toast] Toque novamente para recusar"), ("tap Cancelar", 1, "(Cancelar (1))"),
-            ("tap Cancelar", 2, "Para: Farmácia Consolação"), ("no", 1, "(Vou para Ponto 1)"));
+            ("tap Cancelar", 2, "Para: Farmácia Consolação"), ("no", 1, "(Aguardo no Ponto 0)"));
 
         Assert.Equal(4, (int)Delivery(s, 101)["Id_entregador"]);
         Assert.Equal(1, (int)Events(s, "recusa", 103).Single()["Id_usuario"]);
@@ -117,6 +117,7 @@ public class DeliveryJobsTests
     {
         using var s = new ServerFixture();
         var output = Run(s, Searching + "tap Cancelar\ntap Cancelar\nslide\nno\n"
+            + "gps -23.5672 -46.6502\ntap Aguardo no Ponto 0\n" // at the store
             + "tap Vou para Ponto 1\ntap Aguardo no Ponto 1\nno\n" // far from Praça da Sé
             + "gps -23.5503 -46.634\ntap Aguardo no Ponto 1\ntap Voltar 1 etapa\ntap Aguardo no Ponto 1\n"
             + "tap Cancelar\nno\nstep 0\ntap Vou para Ponto 2\ngps -23.5672 -46.6502\ntap Aguardo no Ponto 2\n"
@@ -136,7 +137,7 @@ public class DeliveryJobsTests
         Assert.DoesNotContain("(Vou para Ponto", After(output, "yes", 4));
 
         // The far tap sent nothing; the round trip ended at its point 2 (the store again) with the right code.
-        Assert.Equal(new[] { "6 ponto 0", "2 ponto 1", "6 ponto 1", "2 ponto 1", "6 ponto 1", "2 ponto 2", "3 ponto 2" },
+        Assert.Equal(new[] { "2 ponto 0", "6 ponto 0", "2 ponto 1", "6 ponto 1", "2 ponto 1", "6 ponto 1", "2 ponto 2", "3 ponto 2" },
             Events(s, "status", 103).Select(e => $"{e["Status"]} {e["Texto"]}"));
         Assert.Equal("código inválido: ZZZZZ", (string)Events(s, "codigo", 103).Single()["Texto"]);
         Assert.Equal(3, (int)Delivery(s, 103)["Situacao"]);
@@ -181,7 +182,7 @@ public class DeliveryJobsTests
             ("tap Rota", 1, "(Ligar)"), ("tap Rota", 1, "1. [x] | 0 | Avenida Paulista 1578"), ("tap Rota", 1, "2. [x] | 1 | Rua Haddock Lobo 595"),
             ("tap Rota", 2, maps + "destination=-23.558,-46.665&travelmode=driving"),
             ("tap Rota", 4, "ALERT Ooops: Não há pontos de rota marcados"), ("tap Ligar", 1, "[dialer] (11) 3251-1000"),
-            ("tap Voltar", 2, "(Vou para Ponto 1)"));
+            ("tap Voltar", 2, "(Aguardo no Ponto 0)"));
 
         Assert.Equal((1, 1), ((int)Delivery(s, 101)["Id_entregador"], (int)Delivery(s, 101)["Situacao"]));
     }
@@ -197,7 +198,7 @@ public class DeliveryJobsTests
             ("tap (11) 90000", 1, "[browser] https://api.whatsapp.com/send?phone=+5511900000000&text=Olá sou Carlos Souza ID%3A1"),
             ("tap contato@", 1, "[email] contato@empresa.example"), ("tap Voltar", 1, "== Inativo - Honda CG 160 =="),
             // Not an incident after all: the contact popup, and the delivery goes on.
-            ("no", 2, "== ContatoView =="), ("tap Voltar", 2, "(Vou para Ponto 1)"),
+            ("no", 2, "== ContatoView =="), ("tap Voltar", 2, "(Aguardo no Ponto 0)"),
             ("yes", 2, "ALERT Pronto: A central já foi avisada!"),
             ("yes", 3, "[browser] https://api.whatsapp.com/send?phone=+5511900000000"), ("yes", 3, "[off] Ativar modo entregador"));
 
