@@ -301,8 +301,9 @@ namespace DaldeVel.ViewModels
             }
             else if (e == "back")
             {
-                // At 0 (waiting at point 0) there is no earlier state, so "back" does nothing.
-                if (step == 0 && addressStep == 0)
+                // At 0 (waiting at point 0) or before it (-40, on the way to point 0) there is no
+                // earlier state, so "back" does nothing.
+                if (step == 0 && addressStep <= 0)
                     return;
                 if (addressStep == 0) //Quando estiver no destino 
                 {

@@ -116,7 +116,7 @@ public class DeliveryJobsTests
     public void J8_delivery_walks_its_points_checks_distance_and_code_refuses_late_cancel_and_charges_early_cancel()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Searching + "tap Cancelar\ntap Cancelar\nslide\nno\n"
+        var output = Run(s, Searching + "tap Cancelar\ntap Cancelar\nslide\nno\ntap Voltar 1 etapa\n" // nothing before point 0
             + "gps -23.5672 -46.6502\ntap Aguardo no Ponto 0\n" // at the store
             + "tap Vou para Ponto 1\ntap Aguardo no Ponto 1\nno\n" // far from Praça da Sé
             + "gps -23.5503 -46.634\ntap Aguardo no Ponto 1\ntap Voltar 1 etapa\ntap Aguardo no Ponto 1\n"
@@ -127,7 +127,7 @@ public class DeliveryJobsTests
         Saw(output, ("tap Aguardo no Ponto 1", 1, "ALERT I9: Você não está perto do ponto"),
             ("no", 2, "Destino:\nPonto 1: Praça da Sé 108, Sé, São Paulo\n(Aguardo no Ponto 1)"),
             ("tap Aguardo no Ponto 1", 2, "Aguardando:\nPonto 1: Praça da Sé 108, Sé, São Paulo\n(Vou para Ponto 2)"),
-            ("tap Voltar 1 etapa", 1, "Destino:\nPonto 1: Praça da Sé"),
+            ("tap Voltar 1 etapa", 1, "Destino:\nPonto 0:"), ("tap Voltar 1 etapa", 2, "Destino:\nPonto 1: Praça da Sé"),
             ("tap Cancelar", 3, "ALERT ATENÇÃO: Não é possível realizar o cancelamento"),
             ("step 0", 1, "[map] centre -23.56720,-46.65020 radius 250m"), ("tap Aguardo no Ponto 2", 1, "(Concluir entrega)"),
             ("tap Concluir", 1, "ALERT Código de verificação:"), ("answer ZZZZZ", 1, "ALERT DaldeVel: Código inválido"),
