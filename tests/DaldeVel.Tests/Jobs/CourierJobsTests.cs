@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using DaldeVel.Models;
 using DaldeVel.Tests.Support;
+using static DaldeVel.Tests.Support.PhoneRun;
 using SkiaSharp;
 using Xunit;
 
@@ -12,32 +13,8 @@ namespace DaldeVel.Tests.Jobs;
 /// </summary>
 public class CourierJobsTests
 {
-    const string Carlos = "type Email carlos@daldevel.test\ntype Senha senha123\ntap Login\n";
-
     // Delivery mode on at MASP, offer 101 accepted, the navigator declined.
     const string Accept101 = "gps -23.5614 -46.6559\ntoggle Ativar\nyes\nslide\nno\n";
-
-    static string Run(ServerFixture s, string script, string home = null)
-    {
-        var (output, code) = PhoneRun.Run(script + "quit\n", home, s.Env);
-        Assert.True(code == 0, output);
-        Assert.DoesNotContain("?? ", output);
-        return output;
-    }
-
-    /// <summary>The screen printed after the nth (from 1) time the command was given.</summary>
-    static string After(string output, string command, int nth = 1)
-    {
-        int i = -1;
-        for (int k = 0; k < nth; k++)
-        {
-            i = output.IndexOf("> " + command + "\n", i + 1, StringComparison.Ordinal);
-            Assert.True(i >= 0, $"'{command}' #{nth} not run:\n{output}");
-        }
-        var screen = output[(i + command.Length + 3)..];
-        int end = screen.IndexOf("\n> ", StringComparison.Ordinal);
-        return end < 0 ? screen : screen[..end];
-    }
 
     static void Shows(string screen, params string[] parts)
     {
@@ -53,7 +30,7 @@ public class CourierJobsTests
     public void J12_chat_with_the_delivery_client_sends_typed_messages_only_and_lists_conversations()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Carlos + "tap Conversas\ntap 1\nback\nback\nmenu\ntap Histórico de Conversas\nback\n"
+        var output = Script(s, LogIn() + "tap Conversas\ntap 1\nback\nback\nmenu\ntap Histórico de Conversas\nback\n"
             + Accept101 + "tap Conversas\ntap send.jpg\ntype Escreva Estou a caminho\ntap send.jpg\n");
 
         Assert.Contains("1. Farmácia Consolação | Entregue, obrigado!", After(output, "tap Conversas"));
@@ -73,7 +50,7 @@ public class CourierJobsTests
     {
         using var s = new ServerFixture();
         var home = PhoneRun.NewHome();
-        var output = Run(s, Carlos + "menu\ntap Veículo(s)\ntap Cadastrar novo veículo\ntype Placa ABC1D23\ntype Modelo Fiat Fiorino\n"
+        var output = Script(s, LogIn() + "menu\ntap Veículo(s)\ntap Cadastrar novo veículo\ntype Placa ABC1D23\ntype Modelo Fiat Fiorino\n"
             + $"camera {Picture(1600, 1200, 0)}\ntap Foto do Documento\nwait 2\ntap Finalizar\nyes\nno\nback\n"
             + "menu\ntap Veículo(s)\ntap Fiat\ntap Principal\nyes\nback\nback\ntap Veículos\ntap Honda\ntap Veículos\ntap Fiat\n", home);
 
@@ -89,7 +66,7 @@ public class CourierJobsTests
         Assert.Equal((1, 1, "Fiat Fiorino"), ((int)car["Id_usuario"], (int)car["Tipo"], (string)car["Modelo"]));
         Assert.Contains(State(s, "uploads"), u => (string)u["Name"] == $"v-{(int)car["Id"]}.jpg");
 
-        Assert.Contains("== Inativo - Fiat Fiorino ==", After(Run(s, "screen\n", home), "screen"));
+        Assert.Contains("== Inativo - Fiat Fiorino ==", After(Script(s, "screen\n", home), "screen"));
     }
 
     [Fact]
@@ -97,7 +74,7 @@ public class CourierJobsTests
     {
         using var s = new ServerFixture();
         var home = PhoneRun.NewHome();
-        var output = Run(s, "type Email eva@daldevel.test\ntype Senha senha123\ntap Login\nyes\nyes\n"
+        var output = Script(s, LogIn("eva@daldevel.test") + "yes\nyes\n"
             + "date Data 1992-07-15\ntap Salvar\nyes\n"
             + $"camera {Picture(800, 600, 0)}\ntap Alterar foto\nwait 2\nyes\ntap image\ntap Sair\n"
             + "tap Termos de uso\ntoggle Abrir\ntap Cadastrar veículo\nback\n", home);
@@ -116,7 +93,7 @@ public class CourierJobsTests
         Assert.Contains(State(s, "uploads"), u => (string)u["Name"] == "p-5.jpg");
 
         // Next start: logged in, no birth date asked; the setting stayed off.
-        var again = Run(s, "yes\nmenu\ntap Meu Perfil\n", home);
+        var again = Script(s, "yes\nmenu\ntap Meu Perfil\n", home);
         Assert.DoesNotContain("Falta sua data de nascimento", again);
         Shows(After(again, "tap Meu Perfil"), "<Data de Nascimento: 15/07/1992>", "[off] Abrir aplicativo");
     }
@@ -127,7 +104,7 @@ public class CourierJobsTests
         using var s = new ServerFixture();
         var now = DateTime.Now;
         var prev = now.AddMonths(-1);
-        var output = Run(s, Carlos + Accept101 + "tap Aguardo no Ponto 0\nmenu\ntap Histórico de Entregas\ntap A CAMINHO\nno\n"
+        var output = Script(s, LogIn() + Accept101 + "tap Aguardo no Ponto 0\nmenu\ntap Histórico de Entregas\ntap A CAMINHO\nno\n"
             + $"menu\ntap Histórico de Entregas\npick Selecione {Calendario.Meses[prev.Month - 1].Nome}\n"
             + (prev.Year != now.Year ? $"yes\npick Ano {prev.Year}\n" : "")
             + $"tap 1\nback\npick Ano {prev.Year - 1}\nyes\n");
@@ -150,7 +127,7 @@ public class CourierJobsTests
     public void J16_earnings_show_totals_payments_and_invoices_and_reopen_their_deliveries()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Carlos + "menu\ntap Meus Ganhos\ntap Entrega 91\ntap Voltar\ntap Histórico\ntap FAT-0002\n"
+        var output = Script(s, LogIn() + "menu\ntap Meus Ganhos\ntap Entrega 91\ntap Voltar\ntap Histórico\ntap FAT-0002\n"
             + "tap Bônus\ntap Entrega 81\n");
 
         var geral = After(output, "tap Meus Ganhos");
@@ -173,7 +150,7 @@ public class CourierJobsTests
     {
         using var s = new ServerFixture();
         // 4000x3000, left half red, EXIF 6: the photo popup asks for at most 1000 px.
-        var output = Run(s, Carlos + $"menu\ntap Meu Perfil\ntap image\ncamera {Picture(4000, 3000, 6)}\ntap Alterar\nwait 3\nyes\ntap Sair\n");
+        var output = Script(s, LogIn() + $"menu\ntap Meu Perfil\ntap image\ncamera {Picture(4000, 3000, 6)}\ntap Alterar\nwait 3\nyes\ntap Sair\n");
         Assert.Contains("Imagem alterada com sucesso", After(output, "wait 3"));
 
         var upload = Assert.Single(State(s, "uploads"));

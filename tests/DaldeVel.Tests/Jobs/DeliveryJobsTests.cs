@@ -1,5 +1,6 @@
 using System.Text.Json.Nodes;
 using DaldeVel.Tests.Support;
+using static DaldeVel.Tests.Support.PhoneRun;
 using Xunit;
 
 namespace DaldeVel.Tests.Jobs;
@@ -14,22 +15,8 @@ public class DeliveryJobsTests
     const string Masp = "gps -23.5614 -46.6559\n"; // offers 101 (its first stop here), 102 and 103 in reach
     const string Far = "gps -23.40 -46.40\n"; // no offer in reach
 
-    static string Login(string email = "carlos") => $"type Email {email}@daldevel.test\ntype Senha senha123\ntap Login\n";
-
     // Carlos logged in at MASP with delivery mode turned on (location allowed): offer 101 shows.
-    static readonly string Searching = Login() + Masp + "toggle Ativar\nyes\n";
-
-    static string Run(ServerFixture s, string script)
-    {
-        var (output, code) = PhoneRun.Run(script + "quit\n", null, s.Env);
-        Assert.True(code == 0 && !output.Contains("\n?? "), output); // ?? : a command the screen could not carry out
-        return output;
-    }
-
-    /// <summary>What the phone printed after the nth (from 1) run of the command, up to the next one.</summary>
-    static string After(string output, string command, int nth = 1) =>
-        output.Split("\n> ").Where(b => b.StartsWith(command + "\n")).ElementAtOrDefault(nth - 1)
-            ?? throw new Xunit.Sdk.XunitException($"'{command}' #{nth} not run:\n{output}");
+    static readonly string Searching = LogIn() + Masp + "toggle Ativar\nyes\n";
 
     /// <summary>Each text was on the screen after the nth run of its command.</summary>
     static void Saw(string output, params (string Command, int Nth, string Text)[] seen)
@@ -59,9 +46,9 @@ public class DeliveryJobsTests
     {
         using var s = new ServerFixture();
         var logout = "menu\ntap Encerrar\nyes\n";
-        var output = Run(s, Login("ana") + "toggle Ativar\nyes\n" + logout
-            + Login("eva") + "yes\nno\ntoggle Ativar\nno\n" + logout
-            + Login() + Far + "gps off\ntoggle Ativar\nno\nno\ntoggle Ativar\nyes\nyes\n"
+        var output = Script(s, LogIn("ana@daldevel.test") + "toggle Ativar\nyes\n" + logout
+            + LogIn("eva@daldevel.test") + "yes\nno\ntoggle Ativar\nno\n" + logout
+            + LogIn() + Far + "gps off\ntoggle Ativar\nno\nno\ntoggle Ativar\nyes\nyes\n"
             + "gps on\ntoggle Ativar\nwait 6\ntap ok.png\nyes\ntoggle Ativar\n");
 
         const string off = "[off] Ativar modo entregador";
@@ -95,7 +82,7 @@ public class DeliveryJobsTests
                     return;
                 }
         });
-        var output = Run(s, Searching + "wait 1\nslide\nyes\ntap Cancelar\ntap Cancelar\nslide\nno\n");
+        var output = Script(s, Searching + "wait 1\nslide\nyes\ntap Cancelar\ntap Cancelar\nslide\nno\n");
         await diego;
 
         var offer = After(output, "yes");
@@ -116,7 +103,7 @@ public class DeliveryJobsTests
     public void J8_delivery_walks_its_points_checks_distance_and_code_refuses_late_cancel_and_charges_early_cancel()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Searching + "tap Cancelar\ntap Cancelar\nslide\nno\ntap Voltar 1 etapa\n" // nothing before point 0
+        var output = Script(s, Searching + "tap Cancelar\ntap Cancelar\nslide\nno\ntap Voltar 1 etapa\n" // nothing before point 0
             + "gps -23.5672 -46.6502\ntap Aguardo no Ponto 0\n" // at the store
             + "tap Vou para Ponto 1\ntap Aguardo no Ponto 1\nno\n" // far from Praça da Sé
             + "gps -23.5503 -46.634\ntap Aguardo no Ponto 1\ntap Voltar 1 etapa\ntap Aguardo no Ponto 1\n"
@@ -152,7 +139,7 @@ public class DeliveryJobsTests
         using var s = new ServerFixture();
         Take(s, 1, 1, 101);
         Take(s, 1, 1, 102);
-        var output = Run(s, Login() + Masp + "toggle Ativar\nyes\nyes\ntap Entregas\ntap 2\ntap Entregas\ntap 1\n"
+        var output = Script(s, LogIn() + Masp + "toggle Ativar\nyes\nyes\ntap Entregas\ntap 2\ntap Entregas\ntap 1\n"
             + "tap Aguardo no Ponto 0\ntap Vou para Ponto 1\ngps -23.558 -46.665\ntap Aguardo no Ponto 1\ntap Concluir\nyes\ntap Entregas\n");
 
         Saw(output, ("yes", 1, "ALERT I9: Você possui entrega em aberto. ID: 101, 102"), ("yes", 2, "Ponto 0: Avenida Paulista 1578"),
@@ -171,7 +158,7 @@ public class DeliveryJobsTests
     public void J10_route_popup_opens_the_ticked_stops_alerts_when_none_and_calls_the_client()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Searching + "tap Tempo estimado\ntap Voltar\nslide\nyes\n"
+        var output = Script(s, Searching + "tap Tempo estimado\ntap Voltar\nslide\nyes\n"
             + "tap Rota\ncheck 1\ntap Rota\ntap Rota\ncheck 1\ncheck 2\ntap Rota\nyes\ntap Ligar\ntap Voltar\n");
 
         var panel = After(output, "tap Tempo estimado");
@@ -191,7 +178,7 @@ public class DeliveryJobsTests
     public void J11_help_without_a_delivery_opens_contact_and_during_one_reports_the_incident()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Login() + "tap 'Me ajuda!'\ntap (11) 90000\ntap contato@\ntap Voltar\n"
+        var output = Script(s, LogIn() + "tap 'Me ajuda!'\ntap (11) 90000\ntap contato@\ntap Voltar\n"
             + Masp + "toggle Ativar\nyes\nslide\nno\ntap 'Me ajuda!'\nno\ntap Voltar\ntap 'Me ajuda!'\nyes\nyes\n");
 
         Saw(output, ("tap 'Me ajuda!'", 1, "== ContatoView =="),
@@ -210,7 +197,7 @@ public class DeliveryJobsTests
     public void J22_location_service_sends_the_position_under_an_ongoing_notification_until_desativar()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Login() + Far + "toggle Ativar\nyes\nwait 16\nnotifications\nnotification Desativar\n");
+        var output = Script(s, LogIn() + Far + "toggle Ativar\nyes\nwait 16\nnotifications\nnotification Desativar\n");
 
         Saw(output, ("yes", 1, "[notification] Modo Entregador: Sistema está ativo"), ("notifications", 1, "(ongoing) (Desativar)"),
             ("notification Desativar", 1, "[service] ServLocation stopped"), ("notification Desativar", 1, "== Inativo - Honda CG 160 =="),
@@ -224,7 +211,7 @@ public class DeliveryJobsTests
     public void J24_map_draws_the_route_and_pin_icons_and_a_marker_tap_toggles_its_info_window()
     {
         using var s = new ServerFixture();
-        var output = Run(s, Searching + "marker Haddock\ninfowindow Haddock\n");
+        var output = Script(s, Searching + "marker Haddock\ninfowindow Haddock\n");
 
         Saw(output, ("yes", 1, "[marker] store.png ID:101 0: Avenida Paulista 1578, Bela Vista, São Paulo at -23.56140,-46.65590"),
             ("yes", 1, "[marker] casa.png ID:101 1: Rua Haddock Lobo 595, Cerqueira César, São Paulo at -23.55800,-46.66500"),

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Xunit;
 
 namespace DaldeVel.Tests.Support;
 
@@ -37,4 +38,23 @@ public static class PhoneRun
         }
         return (output.Result + err.Result, p.ExitCode);
     }
+
+    /// <summary>The login of a seed courier (password senha123).</summary>
+    public static string LogIn(string email = "carlos@daldevel.test") => $"type Email {email}\ntype Senha senha123\ntap Login\n";
+
+    /// <summary>
+    /// Runs the script, then quit, on the phone (a new one unless home is given) against the
+    /// backend stand-in; fails on a crash or a command the screen could not carry out (?? ).
+    /// </summary>
+    public static string Script(ServerFixture s, string script, string home = null)
+    {
+        var (output, code) = Run(script + "quit\n", home, s.Env);
+        Assert.True(code == 0 && !output.Contains("?? "), output);
+        return output;
+    }
+
+    /// <summary>What the phone printed after the nth (from 1) run of the command, up to the next one.</summary>
+    public static string After(string output, string command, int nth = 1) =>
+        output.Split("\n> ").Where(b => b.StartsWith(command + "\n")).Select(b => b[(command.Length + 1)..]).ElementAtOrDefault(nth - 1)
+            ?? throw new Xunit.Sdk.XunitException($"'{command}' #{nth} not run:\n{output}");
 }
