@@ -166,6 +166,28 @@ namespace DaldeVel.ViewModels
             return await Application.Current.MainPage.DisplayAlert(title, message, accept, cancel);
         }
 
+        /// <summary>
+        /// Conta criada (CriarConta ou o cadastro em etapas): guarda o login como a tela de login,
+        /// oferece o cadastro do veículo e abre o HomeView.
+        /// </summary>
+        protected async Task EntrarNaHome(Models.User user)
+        {
+            Services.Helpers.CurrentUser = user;
+            Services.Helpers.LoginDados(user.Email, user.Senha, Services.Helpers.DadosAcao.Gravar);
+            if (await DisplayAlert("Quase tudo pronto", "Deseja cadastrar seu veículo agora?", "Sim", "Não"))
+            {
+                // MainPage is replaced before the push, so the vehicle screen
+                // sits on top of HomeView in the new navigation stack.
+                Application.Current.MainPage = new NavigationPage(new Views.HomeView());
+                await PushAsync<CadastrarVeiculoViewModel>();
+            }
+            else
+            {
+                await DisplayAlert("Lembre-se!", "Sem um veículo cadastra você não poderá realizar as entregas", "Ok");
+                Application.Current.MainPage = new NavigationPage(new Views.HomeView());
+            }
+        }
+
         public void ToaskMessage(string msg)
         {
             DependencyService.Get<IMessage>().ToaskMessage(msg);

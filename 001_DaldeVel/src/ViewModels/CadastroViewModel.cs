@@ -139,19 +139,7 @@ namespace DaldeVel.ViewModels
                     return;
                 }
 
-                Helpers.CurrentUser = user;
-                // Como no login, guarda o e-mail e a senha que o servidor devolveu.
-                Helpers.LoginDados(user.Email, user.Senha, Helpers.DadosAcao.Gravar);
-                if (await DisplayAlert("Quase tudo pronto", "Deseja cadastrar seu veículo agora?", "Sim", "Não"))
-                {
-                    App.Current.MainPage = new NavigationPage(new HomeView());
-                    await PushAsync<CadastrarVeiculoViewModel>();
-                }
-                else
-                {
-                    await DisplayAlert("Lembre-se!", "Sem um veículo cadastra você não poderá realizar as entregas", "Ok");
-                    App.Current.MainPage = new NavigationPage(new HomeView());
-                }
+                await EntrarNaHome(user);
             }
             catch (Exception ex)
             {

@@ -185,20 +185,7 @@ namespace DaldeVel.ViewModels
                           }
                           else if (user.Tipo_usuario == 3)
                           {
-                              Helpers.CurrentUser = user;
-                              Helpers.LoginDados(user.Email, user.Senha, Helpers.DadosAcao.Gravar);
-                              if (await DisplayAlert("Quase tudo pronto", "Deseja cadastrar seu veículo agora?", "Sim", "Não"))
-                              {
-                                  // MainPage is replaced before the push, so the vehicle screen
-                                  // sits on top of HomeView in the new navigation stack.
-                                  App.Current.MainPage = new NavigationPage(new HomeView());
-                                  await PushAsync<CadastrarVeiculoViewModel>();
-                              }
-                              else
-                              {
-                                  await DisplayAlert("Lembre-se!", "Sem um veículo cadastra você não poderá realizar as entregas", "Ok");
-                                  App.Current.MainPage = new NavigationPage(new HomeView());
-                              }
+                              await EntrarNaHome(user);
                               return;
                           }
                           // Any other account type gets an alert naming the type: 1 and 2 have
