@@ -70,8 +70,6 @@ namespace DaldeVel
         {
             try
             {
-                CustomMap.clearCustomMapInstance();
-
                 if (Services.Helpers.CurrentUser != null)
                 {
                     Services.Helpers.CurrentUser = null;
@@ -96,6 +94,11 @@ namespace DaldeVel
             catch (Exception)
             {
                 // ignored
+            }
+            finally
+            {
+                // Cleared last: turning the switch off above still redraws the home's map.
+                CustomMap.clearCustomMapInstance();
             }
         }
 

@@ -173,15 +173,18 @@ public class AccountJobsTests
     }
 
     [Fact]
-    public void J17_logout_asks_then_forgets_the_login_and_the_local_settings()
+    public void J17_logout_asks_then_turns_delivery_mode_off_and_forgets_the_login_and_the_local_settings()
     {
         using var s = new ServerFixture();
         var home = PhoneRun.NewHome();
-        var output = Script(s, LogIn() + "link app://daldevel/AjustesView\ntoggle Abrir\nback\n"
-            + "menu\ntap Encerrar sessão\nno\ntap Encerrar sessão\nyes\n", home);
+        var output = Script(s, LogIn() + "link app://daldevel/AjustesView\ntoggle Abrir\nback\n" + Searching
+            + "menu\ntap Encerrar sessão\nno\ntap Encerrar sessão\nyes\nnotifications\n", home);
         Assert.Contains("ALERT Tem certeza?: Você está preste a sair da sua conta", After(output, "tap Encerrar sessão"));
         Assert.Contains("== Menu ==", After(output, "no"));
-        Assert.Contains("== Login ==", After(output, "yes"));
+        var logout = After(output, "yes", 2);
+        Assert.Contains("[service] ServLocation stopped", logout);
+        Assert.Contains("== Login ==", logout);
+        Assert.DoesNotContain("Modo Entregador", After(output, "notifications"));
 
         var next = Script(s, "screen\n" + LogIn() + "link app://daldevel/AjustesView\n", home);
         Assert.Contains("[Email: ]", After(next, "screen"));
