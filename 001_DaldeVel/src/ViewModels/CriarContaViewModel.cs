@@ -152,7 +152,8 @@ namespace DaldeVel.ViewModels
                           await DisplayAlert("Ooops", "Sua senha deve conter pelo menos 6 caracteres", "Ok");
                           U.Senha = string.Empty;
                           Senha2 = string.Empty;
-
+                          // U não avisa mudanças: a tela relê U para limpar a senha.
+                          OnPropertyChanged(nameof(U));
                           return;
                       }
                       if (U.Senha != Senha2)

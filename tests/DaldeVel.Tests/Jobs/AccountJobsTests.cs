@@ -156,6 +156,7 @@ public class AccountJobsTests
         Assert.Contains("ALERT Campos importantes ficaram em branco", After(output, "tap Finalizar"));
         Assert.Contains("== Bem-Vindo Paula ==", After(output, "type Nome Paula Nova"));
         Assert.Contains("ALERT Ooops: Sua senha deve conter pelo menos 6 caracteres", After(output, "tap Finalizar", 2));
+        Assert.Contains("[Senha*: ]", After(output, "yes", 2)); // the short password is cleared on the screen too
         Assert.Contains("ALERT Ooops: Você precisa inserir uma foto para seu perfil", After(output, "tap Finalizar", 3));
         Assert.Contains("ALERT Ooops: Email ou CPF já cadastrado", After(output, "tap Finalizar", 4));
         Assert.Contains("ALERT Quase tudo pronto: Deseja cadastrar seu veículo agora?", After(output, "tap Finalizar", 5));
