@@ -1,5 +1,5 @@
-// Stands for Xamarin.Essentials' Permissions: the phone's runtime grants (PhoneState.Grants); a
-// request asks like Android's permission dialog, which is allowed.
+// Stands for Xamarin.Essentials' Permissions: the phone's runtime grants (PhoneState.Grants, kept
+// across starts); a request asks like Android's permission dialog, which is allowed.
 namespace Xamarin.Essentials
 {
     public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
@@ -17,6 +17,7 @@ namespace Xamarin.Essentials
             {
                 PhoneState.Show($"[permission] {Name} allowed");
                 PhoneState.Grants[Name] = PermissionStatus.Granted;
+                PhoneState.SaveGrants();
                 return Task.FromResult(PermissionStatus.Granted);
             }
         }

@@ -1,6 +1,8 @@
 // Stand-in only (no Xamarin.Essentials counterpart): the phone's side that the Essentials
 // stand-in reads (data folder, position, GPS switch, permission grants, camera, manifest, event
 // lines). stubs/Phone sets it.
+using System.Text.Json;
+
 namespace Xamarin.Essentials
 {
     public static class PhoneState
@@ -25,8 +27,18 @@ namespace Xamarin.Essentials
 
         public static bool GpsOn { get; set; } = true;
 
-        /// <summary>Key: permission class name, e.g. "LocationWhenInUse".</summary>
-        public static Dictionary<string, PermissionStatus> Grants { get; } = new Dictionary<string, PermissionStatus>();
+        static Dictionary<string, PermissionStatus> grants;
+        static string GrantsPath => Path.Combine(DataFolder, "permissions.json");
+
+        /// <summary>
+        /// Key: permission class name, e.g. "LocationWhenInUse". Kept in the data folder, as Android
+        /// keeps an app's grants across its starts (SaveGrants writes them).
+        /// </summary>
+        public static Dictionary<string, PermissionStatus> Grants => grants ??= File.Exists(GrantsPath)
+            ? JsonSerializer.Deserialize<Dictionary<string, PermissionStatus>>(File.ReadAllText(GrantsPath))
+            : new Dictionary<string, PermissionStatus>();
+
+        public static void SaveGrants() => File.WriteAllText(GrantsPath, JsonSerializer.Serialize(Grants));
 
         /// <summary>Path of the picture the camera sees next; null = capture cancelled.</summary>
         public static string NextPicture { get; set; }
