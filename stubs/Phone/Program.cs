@@ -1,7 +1,7 @@
 // The phone (no vendor counterpart): plays Android's part for the app. It starts the head's
 // [Application] and its MainLauncher activity as the launcher does, runs the app's main loop on
 // one thread, reads one command a line from standard input and, once the app is idle, prints the
-// screen as text (design.md, "The phone").
+// screen as text (README.md, "The phone").
 using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
@@ -15,7 +15,7 @@ using Switch = Xamarin.Forms.Switch;
 
 static class Program
 {
-    static int inflight; // HTTP requests under way
+    static int inflight; // HTTP requests under way, until the app has the answer (AnsweredContent)
     static bool finished;
     static TextWriter screen; // the phone's own output
 
@@ -36,7 +36,13 @@ static class Program
                 l.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
                 {
                     if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inflight);
-                    else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inflight);
+                    else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                    {
+                        // Stop comes once the headers are in: the request stays under way until the app has the body.
+                        var response = (HttpResponseMessage)e.Value.GetType().GetProperty("Response")?.GetValue(e.Value);
+                        if (response == null) Interlocked.Decrement(ref inflight);
+                        else response.Content = new AnsweredContent(response.Content);
+                    }
                 }));
         }));
         MainLoop.Crash += e => Fatal(e, "main");
@@ -289,6 +295,56 @@ static class Program
                 line.Clear();
             }
             else if (c != '\r') line.Append(c);
+        }
+    }
+
+    /// <summary>
+    /// A response's body as HttpClient reads it. Once it is read, the task HttpClient awaits is
+    /// completed on a thread with no context, so HttpClient's own steps run at once and end by
+    /// queuing the app's continuation on the main loop; only then the request is no longer under way.
+    /// A body dropped unread (GetStreamAsync on an error status) ends it too.
+    /// </summary>
+    sealed class AnsweredContent : HttpContent
+    {
+        readonly HttpContent body;
+        int underWay = 1;
+
+        public AnsweredContent(HttpContent body)
+        {
+            this.body = body;
+            foreach (var h in body.Headers) Headers.TryAddWithoutValidation(h.Key, h.Value);
+        }
+
+        protected override Task SerializeToStreamAsync(Stream stream, System.Net.TransportContext context)
+        {
+            var read = new TaskCompletionSource();
+            body.CopyToAsync(stream).ContinueWith(copy =>
+            {
+                read.SetFromTask(copy);
+                Answered();
+            }, TaskScheduler.Default);
+            return read.Task;
+        }
+
+        void Answered()
+        {
+            if (Interlocked.Exchange(ref underWay, 0) == 1) Interlocked.Decrement(ref inflight);
+        }
+
+        protected override bool TryComputeLength(out long length)
+        {
+            length = 0;
+            return false;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                body.Dispose();
+                Answered();
+            }
+            base.Dispose(disposing);
         }
     }
 
