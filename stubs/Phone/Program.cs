@@ -3,6 +3,7 @@
 // one thread, reads one command a line from standard input and, once the app is idle, prints the
 // screen as text (README.md, "The phone").
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.Reflection;
 using System.Xml.Linq;
@@ -15,7 +16,7 @@ using Switch = Xamarin.Forms.Switch;
 
 static class Program
 {
-    static int inflight; // HTTP requests under way, until the app has the answer (AnsweredContent)
+    static int inflight; // HTTP requests under way (HttpRequests)
     static bool finished;
     static TextWriter screen; // the phone's own output
 
@@ -30,21 +31,7 @@ static class Program
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
         // Android keeps the app's files under its data folder; here that folder is under $HOME.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", PhoneState.DataFolder);
-        DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(l =>
-        {
-            if (l.Name == "HttpHandlerDiagnosticListener")
-                l.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inflight);
-                    else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                    {
-                        // Stop comes once the headers are in: the request stays under way until the app has the body.
-                        var response = (HttpResponseMessage)e.Value.GetType().GetProperty("Response")?.GetValue(e.Value);
-                        if (response == null) Interlocked.Decrement(ref inflight);
-                        else response.Content = new AnsweredContent(response.Content);
-                    }
-                }));
-        }));
+        new HttpRequests(); // EventListeners stay registered while the process runs
         MainLoop.Crash += e => Fatal(e, "main");
         AppDomain.CurrentDomain.UnhandledException += (s, e) => Fatal((Exception)e.ExceptionObject, Thread.CurrentThread.Name ?? "worker");
         DroidPhone.Finished += () => finished = true;
@@ -299,60 +286,23 @@ static class Program
     }
 
     /// <summary>
-    /// A response's body as HttpClient reads it. Once it is read, the task HttpClient awaits is
-    /// completed on a thread with no context, so HttpClient's own steps run at once and end by
-    /// queuing the app's continuation on the main loop; only then the request is no longer under way.
-    /// A body dropped unread (GetStreamAsync on an error status) ends it too.
+    /// HttpClient's own events: a request is under way from the app's call (RequestStart, on the
+    /// app's thread) until HttpClient has read the body (RequestStop, then the same thread queues
+    /// the app's continuation). The end is counted on the main loop, so the loop is busy then and
+    /// stays so while that continuation is queued.
     /// </summary>
-    sealed class AnsweredContent : HttpContent
+    sealed class HttpRequests : EventListener
     {
-        readonly HttpContent body;
-        int underWay = 1;
-
-        public AnsweredContent(HttpContent body)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            this.body = body;
-            foreach (var h in body.Headers) Headers.TryAddWithoutValidation(h.Key, h.Value);
+            if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
         }
 
-        protected override Task SerializeToStreamAsync(Stream stream, System.Net.TransportContext context)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            var read = new TaskCompletionSource();
-            body.CopyToAsync(stream).ContinueWith(copy =>
-            {
-                read.SetFromTask(copy);
-                Answered();
-            }, TaskScheduler.Default);
-            return read.Task;
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref inflight);
+            else if (e.EventName == "RequestStop") MainLoop.Post(() => Interlocked.Decrement(ref inflight));
         }
-
-        void Answered()
-        {
-            if (Interlocked.Exchange(ref underWay, 0) == 1) Interlocked.Decrement(ref inflight);
-        }
-
-        protected override bool TryComputeLength(out long length)
-        {
-            length = 0;
-            return false;
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                body.Dispose();
-                Answered();
-            }
-            base.Dispose(disposing);
-        }
-    }
-
-    sealed class Observer<T>(Action<T> next) : IObserver<T>
-    {
-        public void OnNext(T value) => next(value);
-        public void OnError(Exception error) { }
-        public void OnCompleted() { }
     }
 }
 
