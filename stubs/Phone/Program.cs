@@ -16,7 +16,8 @@ using Switch = Xamarin.Forms.Switch;
 
 static class Program
 {
-    static int inflight; // HTTP requests under way (HttpRequests)
+    static int inflight; // HTTP requests under way (AppWork)
+    static int running; // tasks running on the thread pool (AppWork)
     static bool finished;
     static TextWriter screen; // the phone's own output
 
@@ -31,7 +32,7 @@ static class Program
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
         // Android keeps the app's files under its data folder; here that folder is under $HOME.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", PhoneState.DataFolder);
-        new HttpRequests(); // EventListeners stay registered while the process runs
+        new AppWork(); // EventListeners stay registered while the process runs
         MainLoop.Crash += e => Fatal(e, "main");
         AppDomain.CurrentDomain.UnhandledException += (s, e) => Fatal((Exception)e.ExceptionObject, Thread.CurrentThread.Name ?? "worker");
         DroidPhone.Finished += () => finished = true;
@@ -234,7 +235,7 @@ static class Program
         {
             var clock = Stopwatch.StartNew();
             do Thread.Sleep(20);
-            while (!finished && clock.ElapsedMilliseconds < 30000 && !(MainLoop.IsIdle(300) && inflight <= 0)
+            while (!finished && clock.ElapsedMilliseconds < 30000 && !Idle(300)
                 && !(Alerts.Open.Count > 0 && MainLoop.IsIdle(100)));
             // Pages the app showed meanwhile are drawn now (queued alerts of theirs open then).
             Run(() =>
@@ -242,7 +243,7 @@ static class Program
                 foreach (var p in Screen.Roots()) DroidPhone.EnableTree(p);
                 new Screen(); // and their renderers made (the map's)
             });
-            if (finished || (MainLoop.IsIdle(0) && inflight <= 0)) break;
+            if (finished || Idle(0)) break;
         }
         if (finished)
         {
@@ -285,23 +286,35 @@ static class Program
         }
     }
 
+    /// <summary>True when the main loop was quiet for quietMs and the app has nothing under way off it.</summary>
+    static bool Idle(long quietMs) =>
+        MainLoop.IsIdle(quietMs) && inflight <= 0 && running <= 0 && ThreadPool.PendingWorkItemCount == 0;
+
     /// <summary>
-    /// HttpClient's own events: a request is under way from the app's call (RequestStart, on the
-    /// app's thread) until HttpClient has read the body (RequestStop, then the same thread queues
-    /// the app's continuation). The end is counted on the main loop, so the loop is busy then and
-    /// stays so while that continuation is queued.
+    /// What the app has under way off the main loop, from the runtime's own events. An HTTP request
+    /// counts from the app's call (HttpClient's RequestStart, on the app's thread) until HttpClient
+    /// has read the body (RequestStop; the same thread then queues the app's continuation, so the
+    /// end is counted on the main loop, which keeps it busy meanwhile). A task counts while it runs
+    /// on the thread pool (the local database, the photo resize); queued ones wait in the pool.
     /// </summary>
-    sealed class HttpRequests : EventListener
+    sealed class AppWork : EventListener
     {
         protected override void OnEventSourceCreated(EventSource source)
         {
             if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
+            // Keywords Tasks (TaskStarted) and TaskStops (TaskCompleted).
+            else if (source.Name == "System.Threading.Tasks.TplEventSource") EnableEvents(source, EventLevel.Informational, (EventKeywords)0x42);
         }
 
         protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (e.EventName == "RequestStart") Interlocked.Increment(ref inflight);
-            else if (e.EventName == "RequestStop") MainLoop.Post(() => Interlocked.Decrement(ref inflight));
+            switch (e.EventName)
+            {
+                case "RequestStart": Interlocked.Increment(ref inflight); break;
+                case "RequestStop": MainLoop.Post(() => Interlocked.Decrement(ref inflight)); break;
+                case "TaskStarted": Interlocked.Increment(ref running); break;
+                case "TaskCompleted": Interlocked.Decrement(ref running); break;
+            }
         }
     }
 }
