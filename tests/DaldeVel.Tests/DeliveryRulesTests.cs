@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using DaldeVel.Models;
+using DaldeVel.Views;
 using Xunit;
 
 namespace DaldeVel.Tests
 {
-    // A delivery's stops: a round trip ends back at the first address.
+    // A delivery's stops: a round trip ends back at the first address; the route popup ticks them.
     public class DeliveryRulesTests
     {
         static Delivery WithStops(bool retorno) => new Delivery
@@ -29,6 +30,15 @@ namespace DaldeVel.Tests
             var d = WithStops(true);
             Assert.Equal(3, d.GetAddressCount);
             Assert.Same(d.Addresses[0], d.GetAddress(2));
+        }
+
+        [Fact]
+        public void RoutePopupTogglesTheChosenStop()
+        {
+            var d = new DeliveryHome { Addresses = WithStops(false).Addresses };
+            new ListaEnderecosViewModel(d).MudarSelecao(d.Addresses[1]);
+            Assert.True(d.Addresses[0].Selecionado);
+            Assert.False(d.Addresses[1].Selecionado);
         }
     }
 }

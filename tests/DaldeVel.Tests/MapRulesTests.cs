@@ -1,4 +1,5 @@
 using DaldeVel.Controls;
+using DaldeVel.Models;
 using DaldeVel.ViewModels;
 using Xunit;
 
@@ -29,6 +30,16 @@ namespace DaldeVel.Tests
             Assert.Equal(60.0, BaseViewModel.DistPontos(0, 0, 1, 0, BaseViewModel.DistType.MilhasNauticas), 1);
             // São Paulo (Sé) to Campinas, about 84 km.
             Assert.InRange(BaseViewModel.DistPontos(-23.5505, -46.6333, -22.9099, -47.0626, BaseViewModel.DistType.Km), 82, 86);
+            // A courier standing on the point: rounding puts the cosine just above 1 here.
+            Assert.Equal(0, BaseViewModel.DistPontos(-23.5983, -46.6559, -23.5983, -46.6559));
+        }
+
+        [Fact]
+        public void FocusOnTheRouteOfADeliveryWithoutAddressesLeavesTheCamera()
+        {
+            var map = new CustomMap { CameraFocusParameter = CustomMap.CameraFocusReference.OnPolyline };
+            map.Delivery = new DeliveryHome();
+            Assert.Empty(map.PolylineCoordinates);
         }
     }
 }

@@ -169,7 +169,7 @@ namespace DaldeVel.Controls
         /// </summary>
         async void OpenMap()
         {
-            if (Delivery.Addresses == null)
+            if (Delivery?.Addresses == null)
             {
                 await BaseViewModel.DisplayAlert("Ooops", "Sem entrega ativa no momento");
                 return;
@@ -384,11 +384,11 @@ namespace DaldeVel.Controls
 
         /// <summary>
         /// Fits the camera to the delivery's addresses only under OnPolyline or when focus is
-        /// forced. Needs at least one address, because Min throws on an empty list.
+        /// forced. Without addresses there is nothing to fit, and the camera stays.
         /// </summary>
         void CoverFieldOfFocus(bool focus = false)
         {
-            if (CameraFocusParameter == CameraFocusReference.OnPolyline || focus)
+            if ((CameraFocusParameter == CameraFocusReference.OnPolyline || focus) && this.Delivery.Addresses.Count > 0)
             {
                 List<double> y = new List<double>();
                 List<double> x = new List<double>();

@@ -227,8 +227,9 @@ namespace DaldeVel.ViewModels
             try
             {
                 double theta = Lng1 - Lng2;
-                // Spherical law of cosines. The result is the central angle in radians.
-                double dist = Math.Acos(Math.Sin(DegreeToRadian(Lat1)) * Math.Sin(DegreeToRadian(Lat2)) + Math.Cos(DegreeToRadian(Lat1)) * Math.Cos(DegreeToRadian(Lat2)) * Math.Cos(DegreeToRadian(theta)));
+                // Spherical law of cosines. The result is the central angle in radians. Rounding can
+                // push the cosine of a zero angle just above 1, where Acos gives NaN.
+                double dist = Math.Acos(Math.Min(1, Math.Sin(DegreeToRadian(Lat1)) * Math.Sin(DegreeToRadian(Lat2)) + Math.Cos(DegreeToRadian(Lat1)) * Math.Cos(DegreeToRadian(Lat2)) * Math.Cos(DegreeToRadian(theta))));
 
                 dist = RadianToDegree(dist);
                 // 60 nautical miles per degree, times 1.1515 to turn them into statute miles. For

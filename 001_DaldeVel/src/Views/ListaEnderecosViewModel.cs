@@ -59,7 +59,7 @@ namespace DaldeVel.Views
         public void MudarSelecao(DeliveryAddress address)
         {
             var home = MyDelivery;
-            home.GetAddress(0).Selecionado = false;
+            address.Selecionado = !address.Selecionado;
             MyDelivery = home;
         }
         public ICommand GoCommand => new Command(async (e) =>
