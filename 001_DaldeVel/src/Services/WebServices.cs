@@ -274,7 +274,8 @@ namespace DaldeVel.Services
             }
             catch (Exception)
             {
-                return new User();
+                // null is the failed request; a user with ID 0 means the e-mail or CPF is in use.
+                return null;
             }
         }
 
@@ -750,23 +751,31 @@ namespace DaldeVel.Services
         }
         public static async void SetError(string Page, string Function, Exception Ex)
         {
-            using (HttpClient client = new HttpClient())
+            try
             {
-                client.BaseAddress = new Uri(BaseUrl);
-
-                MultipartFormDataContent multiContent = new MultipartFormDataContent();
-                multiContent.Add(new StringContent(Page), "page");
-                multiContent.Add(new StringContent(Function), "function");
-                multiContent.Add(new StringContent(Ex.Message), "ex");
-
-
-                HttpResponseMessage response = await client.PostAsync("seterror.php", multiContent);
-                string content = await response.Content.ReadAsStringAsync();
-                JsonSerializerSettings settings = new JsonSerializerSettings
+                using (HttpClient client = new HttpClient())
                 {
-                    NullValueHandling = NullValueHandling.Ignore,
-                    MissingMemberHandling = MissingMemberHandling.Ignore
-                };
+                    client.BaseAddress = new Uri(BaseUrl);
+
+                    MultipartFormDataContent multiContent = new MultipartFormDataContent();
+                    multiContent.Add(new StringContent(Page), "page");
+                    multiContent.Add(new StringContent(Function), "function");
+                    multiContent.Add(new StringContent(Ex.Message), "ex");
+
+
+                    HttpResponseMessage response = await client.PostAsync("seterror.php", multiContent);
+                    string content = await response.Content.ReadAsStringAsync();
+                    JsonSerializerSettings settings = new JsonSerializerSettings
+                    {
+                        NullValueHandling = NullValueHandling.Ignore,
+                        MissingMemberHandling = MissingMemberHandling.Ignore
+                    };
+                }
+            }
+            catch (Exception ex)
+            {
+                // A report that fails too (no network) is only written out: async void would crash the app.
+                Console.WriteLine("Erro ao enviar o erro: " + ex.Message);
             }
         }
         #endregion

@@ -107,12 +107,17 @@ namespace DaldeVel.ViewModels
                             }
                         }
 
+                        if (Doc == null)
+                        {
+                            await DisplayAlert("Ooops", "Você precisa enviar a foto do documento do veículo", "Ok");
+                            return;
+                        }
+
                         Carregando = true;
 
                         try
                         {
-                            // CurrentUser must be set here. Doc must hold a photo from
-                            // ShotCommand, or OpenReadAsync fails on null.
+                            // CurrentUser must be set here; Doc holds the photo from ShotCommand.
                             V.Id_usuario = Services.Helpers.CurrentUser.ID;
 
                             var car = await WebServices.RegisterVehicle(V, await Doc.OpenReadAsync());

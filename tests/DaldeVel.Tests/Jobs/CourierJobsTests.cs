@@ -51,11 +51,12 @@ public class CourierJobsTests
         using var s = new ServerFixture();
         var home = PhoneRun.NewHome();
         var output = Script(s, LogIn() + "menu\ntap Veículo(s)\ntap Cadastrar novo veículo\ntype Placa ABC1D23\ntype Modelo Fiat Fiorino\n"
-            + $"camera {Picture(1600, 1200, 0)}\ntap Foto do Documento\nwait 2\ntap Finalizar\nyes\nno\nback\n"
+            + $"tap Finalizar\nyes\nyes\ncamera {Picture(1600, 1200, 0)}\ntap Foto do Documento\nwait 2\ntap Finalizar\nno\nback\n"
             + "menu\ntap Veículo(s)\ntap Fiat\ntap Principal\nyes\nback\nback\ntap Veículos\ntap Honda\ntap Veículos\ntap Fiat\n", home);
 
         Assert.Contains("Este veículo é uma moto? [Sim/Não]", After(output, "tap Finalizar"));
-        Assert.Contains("Deseja tornar Fiat Fiorino como veículo principal?", After(output, "yes"));
+        Assert.Contains("Você precisa enviar a foto do documento do veículo", After(output, "yes"));
+        Assert.Contains("Deseja tornar Fiat Fiorino como veículo principal?", After(output, "tap Finalizar", 2));
         Assert.Contains("2. Placa: ABC-1D23 | Modelo: Fiat Fiorino", After(output, "tap Veículo(s)", 2));
         Assert.Contains("está definido como seu atual veículo", After(output, "tap Principal"));
         Assert.Contains("== Inativo - Fiat Fiorino ==", After(output, "back", 3));
@@ -124,7 +125,7 @@ public class CourierJobsTests
     }
 
     [Fact]
-    public void J16_earnings_show_totals_payments_and_invoices_and_reopen_their_deliveries()
+    public async Task J16_earnings_show_totals_payments_and_invoices_and_reopen_their_deliveries()
     {
         using var s = new ServerFixture();
         var output = Script(s, LogIn() + "menu\ntap Meus Ganhos\ntap Entrega 91\ntap Voltar\ntap Histórico\ntap FAT-0002\n"
@@ -143,6 +144,15 @@ public class CourierJobsTests
         Assert.Equal(2, asked.Count);
         Assert.Contains("delivery=91", asked[0]);
         Assert.Contains("delivery=81", asked[1]);
+
+        // The network drops once home is up: the failed load, and its failed error report, alert instead of crashing.
+        var down = new ServerFixture();
+        var run = Task.Run(() => Run(LogIn() + "wait 6\nmenu\ntap Meus Ganhos\nquit\n", null, down.Env));
+        SpinWait.SpinUntil(() => down.Output.Contains("getconfig.php"), 60000);
+        down.Dispose();
+        var (offline, code) = await run;
+        Assert.True(code == 0, offline);
+        Assert.Contains("ALERT Ooops: Falha ao comunidar com o servidor", After(offline, "tap Meus Ganhos"));
     }
 
     [Fact]
