@@ -387,7 +387,7 @@ namespace DaldeVel.ViewModels
         {
             // This removes the finished delivery from the local list before choosing the next one.
             // When the list becomes empty, the map re-centres on the last known location (700 m
-            // radius) and searching restarts.
+            // radius), if there is one, and searching restarts.
             var old = Deliveries.FirstOrDefault(d => MyDelivery.ID == d.ID);
             if (old != null)
                 Deliveries.Remove(old);
@@ -396,7 +396,8 @@ namespace DaldeVel.ViewModels
             {
                 MyDelivery = new DeliveryHome();
                 var last = await Geolocation.GetLastKnownLocationAsync();
-                Mapa.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(last.Latitude, last.Longitude), Distance.FromMeters(700)));
+                if (last != null)
+                    Mapa.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(last.Latitude, last.Longitude), Distance.FromMeters(700)));
                 ReturnDelivery();
                 return;
             }
@@ -953,13 +954,13 @@ namespace DaldeVel.ViewModels
 
         public ICommand StartCommand => new Command(async e =>
         {
+            // A second slide while the first accept runs is ignored.
+            if (Carregando) return;
             Alerta = false;
-            // StartDelivery is async void and is not awaited. This means Carregando is cleared
-            // right away and the catch block does not see its exceptions.
             Carregando = true;
             try
             {
-                StartDelivery();
+                await StartDelivery();
             }
             catch (Exception ex)
             {
@@ -1113,7 +1114,7 @@ namespace DaldeVel.ViewModels
                 if (Helpers.LocalConfig.IDVeiculoAtivo != 0)
                     veiculo = await WebServices.GetCar(Helpers.LocalConfig.IDVeiculoAtivo);
                 else
-                    veiculo = (await WebServices.GetMyVehicles())?[0];
+                    veiculo = (await WebServices.GetMyVehicles())?.FirstOrDefault();
 
                 if (veiculo != null)
                 {
@@ -1252,7 +1253,7 @@ namespace DaldeVel.ViewModels
             }
         }
 
-        public async void StartDelivery()
+        public async Task StartDelivery()
         {
             try
             {

@@ -85,6 +85,8 @@ namespace DaldeVel.ViewModels
                     case Request.Status.Ok:
                         //Usuario autenticado
                         var user = resp.Dados;
+                        // An Ok that carries no user is answered as no matching user.
+                        if (user == null) goto case Request.Status.Empy;
 
                         // Status 4 marks an unfinished registration: the user is not kept as
                         // current and no credentials are stored.
@@ -263,7 +265,7 @@ namespace DaldeVel.ViewModels
                                         await App.Current.MainPage.Navigation.PushAsync(new CadastroView(user));
                                 }
                             }
-                            else if (user.ID == 0)
+                            else if (user != null && user.ID == 0)
                             {
                                 // With ID 0 the error text is read from Nome_visivel.
                                 var connw = await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não");
@@ -272,7 +274,7 @@ namespace DaldeVel.ViewModels
                             }
                             else
                             {
-                                // Reached only for a non-null user that fails the first check.
+                                // Reached only for an Ok that carries no user.
                                 Helpers.LoginDados("", "", Helpers.DadosAcao.Apagar);
                                 await DisplayAlert("Ooops", "Não foi localizado o seu cadastro, você precisará realizar o login novamente", "Ok");
                             }
@@ -285,11 +287,10 @@ namespace DaldeVel.ViewModels
 
                             break;
                         case Request.Status.Error:
-                            // user comes from resp.Dados; if it is null here, asking for details
-                            // throws and only the catch logs it.
+                            // The details are the request's exception, as in the typed login.
                             var okk = await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não");
                             if (okk)
-                                await DisplayAlert("Erro", user.Nome_visivel, "Ok");
+                                await DisplayAlert("Erro", resp.Exception.Message, "Ok");
                             break;
                         default:
                             break;
