@@ -67,9 +67,6 @@ namespace DaldeVel.ViewModels
                 }
             }
         }
-        /// <summary>
-        /// The addresses request status is not checked; its Dados is assigned as returned.
-        /// </summary>
         private async void AbrirDelivery(Pagamento delivery)
         {
             Carregando = true;
@@ -80,6 +77,11 @@ namespace DaldeVel.ViewModels
                 {
                     var del = rq.Dados;
                     var addresses = await WebServices.GetDeliveryAddress(delivery.Id_delivery);
+                    if (addresses.RequestStatus != Request.Status.Ok)
+                    {
+                        await DisplayAlert("Ooops", "Ocorreu uma falha ao conectar com o servidor, verifique sua rede e tente novamente", "Ok");
+                        return;
+                    }
                     del.Addresses = addresses.Dados;
                     await PopupNavigation.Instance.PushAsync(new ListaEnderecosView(del));
                 }
@@ -162,8 +164,8 @@ namespace DaldeVel.ViewModels
             }
             catch (Exception ex)
             {
-                // Exceptions are only written to the console, so a failed load shows no alert.
                 Console.WriteLine(ex);
+                await DisplayAlert("Ooops", "Falha ao comunidar com o servidor, tente novamente", "Ok");
                 return;
             }
             finally

@@ -79,6 +79,7 @@ namespace DaldeVel.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                await DisplayAlert("Ooops", "Falha ao comunicar com o servidor, verifique sua conexão e tente novamente", "Ok");
                 return;
             }
             finally
@@ -98,8 +99,8 @@ namespace DaldeVel.ViewModels
                 if (info.Id_delivery != 0)
                 {
                     var rqDelivery = await WebServices.GetDeliveryHomeAsync(info.Id_delivery);
-                    // Only Error is caught here; an Empty response continues and uses its Dados.
-                    if (rqDelivery.RequestStatus == Request.Status.Error)
+                    // Any answer but Ok stops here: an Empty one carries only a blank delivery.
+                    if (rqDelivery.RequestStatus != Request.Status.Ok)
                     {
                         await DisplayAlert("Ooops", "Verifique sua conexão e tente novamente", "Ok");
                         return;

@@ -93,8 +93,8 @@ namespace DaldeVel.ViewModels
         }
 
         /// <summary>
-        /// The setter reloads even when the value is unchanged, and it reloads before Ano is set
-        /// during Init.
+        /// The setter reloads even when the value is unchanged; during Init the reload is skipped,
+        /// as Carregando is still true.
         /// </summary>
         public Mes Mes
         {
@@ -210,9 +210,8 @@ namespace DaldeVel.ViewModels
         }
 
         /// <summary>
-        /// Setting Mes triggers ReloadLis, which sets Carregando. The Ano reload is then skipped by
-        /// that guard, and Carregando = false lets the final explicit ReloadLis run with both
-        /// values set.
+        /// Carregando starts true, so the Mes and Ano setters skip their reloads, and Carregando =
+        /// false lets the final explicit ReloadLis run once with both values set.
         /// </summary>
         private void Init()
         {

@@ -63,7 +63,7 @@ namespace DaldeVel.ViewModels
         }
 
         /// <summary>
-        /// A null result keeps the empty list; errors go only to the console.
+        /// A null result keeps the empty list; an error is written out and alerted.
         /// </summary>
         async void Init()
         {
@@ -76,6 +76,7 @@ namespace DaldeVel.ViewModels
             catch (Exception e)
             {
                 Console.WriteLine($"Erro no init: {e}");
+                await DisplayAlert("Ooops", "Verifique sua conexão e tente novamente", "Ok");
             }
             finally
             {

@@ -21,14 +21,12 @@ namespace DaldeVel.Views
             EntryOut.ReturnType = ReturnType.Send;
         }
 
-        /// <summary>
-        /// This overload never wires ReturnCommand, so the keyboard's Send key does nothing here
-        /// and only the send image sends.
-        /// </summary>
         public ChatView(Mensagem mensagem)
         {
             InitializeComponent();
             MessagesListView.ItemSelected += Lista_ItemSelected;
+            EntryOut.ReturnCommand = new Command(SendText);
+            EntryOut.ReturnType = ReturnType.Send;
             BindingContext = vm = new ChatViewModel(mensagem, MessagesListView);
         }
 

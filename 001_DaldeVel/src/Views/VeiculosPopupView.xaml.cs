@@ -69,6 +69,7 @@ namespace DaldeVel.Views
                 catch (Exception e)
                 {
                     Console.WriteLine("Erro no init: " + e);
+                    await DisplayAlert("Ooops", "Verifique sua conexão e tente novamente", "Ok");
                 }
                 finally {
                     // The refresh indicator stops even when the fetch throws.
