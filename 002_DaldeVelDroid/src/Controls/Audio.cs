@@ -13,7 +13,8 @@ namespace DaldeVel.Droid.Controls
         MediaPlayer _mediaPlayer;
         public bool PlayAudio()
         {
-            // Each call makes a new player and drops the reference to the previous one.
+            // Each call makes a new player and releases the previous one.
+            _mediaPlayer?.Release();
             _mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.bmoto);
             _mediaPlayer.Start();
 

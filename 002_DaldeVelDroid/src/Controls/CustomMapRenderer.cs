@@ -39,8 +39,8 @@ namespace DaldeVel.Droid.Controls
                 Control.GetMapAsync(this);
             }
 
-            // Runs on every element change, but it only draws once map and the coordinates are
-            // set.
+            // Runs on every element change, but it only draws while an element is attached, once
+            // map and the coordinates are set.
             UpdatePolyLine();
         }
 
@@ -84,7 +84,7 @@ namespace DaldeVel.Droid.Controls
         void UpdatePolyLine()
         {
             // With null coordinates the previous line stays on the map and is not cleared.
-            if (map != null && ((CustomMap)Element).PolylineCoordinates != null)
+            if (map != null && Element != null && ((CustomMap)Element).PolylineCoordinates != null)
             {
                 if (polyline != null)
                 {

@@ -32,38 +32,38 @@ namespace DaldeVel.Droid.Controls
         {
             base.OnCreate();
 
-            // Plugin default channel settings are applied only on API 26 and above. The channels
-            // below are created without a version check.
+            // Notification channels exist from API 26 on: the plugin's channel defaults and the
+            // channels below are set only there, and older versions need none.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 FirebasePushNotificationManager.DefaultNotificationChannelId = ChannelId;
                 FirebasePushNotificationManager.DefaultNotificationChannelName = ChannelName;
                 FirebasePushNotificationManager.DefaultNotificationChannelName = ChannelName;
                 FirebasePushNotificationManager.DefaultNotificationChannelImportance = NotificationImportance.High;
+
+                NotificationChannel channel = new NotificationChannel(ChannelId, ChannelName,NotificationImportance.Default)
+                {
+                    Description = ChannelDescription,
+                    LightColor = (int)color
+                };
+
+                channel.EnableLights(true);
+
+                // Channel at Max importance with the bmoto sound. Its sound is set only when the
+                // channel is created.
+                NotificationChannel Entregachannel = new NotificationChannel("DeliveryChannel", "Entregas",NotificationImportance.Max);
+                Entregachannel.Description = "Notificação de novas entregas";
+                // The URI must match the app package name, or the channel will not find the raw
+                // resource.
+                Entregachannel.SetSound(Parse("android.resource://com.valretro.daldevel/raw/bmoto"),null);
+                Entregachannel.EnableLights(true);
+                Entregachannel.LightColor = (int)color;
+
+                NotificationManager notificationManager = (NotificationManager)GetSystemService(NotificationService);
+                notificationManager.CreateNotificationChannel(Entregachannel);
+
+                notificationManager.CreateNotificationChannel(channel);
             }
-
-            NotificationChannel channel = new NotificationChannel(ChannelId, ChannelName,NotificationImportance.Default)
-            {
-                Description = ChannelDescription,
-                LightColor = (int)color
-            };
-
-            channel.EnableLights(true);
-
-            // Channel at Max importance with the bmoto sound. Its sound is set only when the
-            // channel is created.
-            NotificationChannel Entregachannel = new NotificationChannel("DeliveryChannel", "Entregas",NotificationImportance.Max);
-            Entregachannel.Description = "Notificação de novas entregas";
-            // The URI must match the app package name, or the channel will not find the raw
-            // resource.
-            Entregachannel.SetSound(Parse("android.resource://com.valretro.daldevel/raw/bmoto"),null);
-            Entregachannel.EnableLights(true);
-            Entregachannel.LightColor = (int)color;
-
-            NotificationManager notificationManager = (NotificationManager)GetSystemService(NotificationService);
-            notificationManager.CreateNotificationChannel(Entregachannel);
-
-            notificationManager.CreateNotificationChannel(channel);
 
             // Runs after the channels exist, so pushes that use them have a target.
             FirebasePushNotificationManager.Initialize(this,false,true,true);

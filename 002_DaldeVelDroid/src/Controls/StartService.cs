@@ -30,8 +30,7 @@ namespace DaldeVel.Droid.Controls
                 context.StartService(startServiceIntent);
                 try
                 {
-                    // The toast is built but never shown.
-                    Toast.MakeText(context, "Iniciando modo entregador", ToastLength.Short);
+                    Toast.MakeText(context, "Iniciando modo entregador", ToastLength.Short).Show();
                 }
                 catch (SecurityException e)
                 {

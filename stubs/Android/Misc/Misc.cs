@@ -54,6 +54,9 @@ namespace Android.Media
 
         public void Start() => PhoneState.Show($"[sound] {name}");
 
+        /// <summary>Frees the player; the phone keeps nothing for a sound once it is played.</summary>
+        public void Release() { }
+
         /// <summary>The name aapt gave the id: a field of the app's Resource.Raw class.</summary>
         static string RawName(Context context, int resid)
         {
