@@ -21,12 +21,8 @@ namespace DaldeVel.Views
             EntryOut.ReturnType = ReturnType.Send;
         }
 
-        public ChatView(Mensagem mensagem)
+        public ChatView(Mensagem mensagem) : this()
         {
-            InitializeComponent();
-            MessagesListView.ItemSelected += Lista_ItemSelected;
-            EntryOut.ReturnCommand = new Command(SendText);
-            EntryOut.ReturnType = ReturnType.Send;
             BindingContext = vm = new ChatViewModel(mensagem, MessagesListView);
         }
 
