@@ -148,8 +148,8 @@ namespace DaldeVel.Droid
             if (Helpers.CurrentHome != null)
             {
                 // Tells the home page that delivery mode ended, including when the system destroys
-                // the service.
-                Helpers.CurrentHome.ReturnDelivery(false, true);
+                // the service. A switch that CheckStart turned off and disabled stays disabled.
+                Helpers.CurrentHome.ReturnDelivery(false, Helpers.CurrentHome.SwitchEnable || Helpers.CurrentHome.Ready);
             }
         }
 

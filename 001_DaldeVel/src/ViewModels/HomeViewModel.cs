@@ -677,8 +677,9 @@ namespace DaldeVel.ViewModels
             set
             {
                 // SwitchChange writes the ready field directly, so setting Ready never recurses
-                // through this setter.
-                SwitchChange(value, true);
+                // through this setter. The enabled state stays, so a start that CheckStart refused
+                // leaves the switch disabled.
+                SwitchChange(value, SwitchEnable);
                 if (value)
                 {
                     // Buscar is async void, so this setter returns before the start checks and the
