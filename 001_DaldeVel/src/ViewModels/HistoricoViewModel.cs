@@ -118,6 +118,7 @@ namespace DaldeVel.ViewModels
         private async void AbrirDelivery(DeliveryHome delivery)
         {
             Carregando = true;
+            var mes = Mes; var ano = Ano;
             try
             {
                 var rqDelivery = await WebServices.GetDeliveryHomeAsync(delivery.ID);
@@ -162,18 +163,20 @@ namespace DaldeVel.ViewModels
             finally
             {
                 Carregando = false;
+                if (Mes != mes || Ano != ano) ReloadLis();
             }
 
         }
 
         /// <summary>
-        /// Skips the call while a load is in progress, so a second change made during a load is
-        /// lost rather than queued.
+        /// Skips the call while a load or a delivery opening is in progress; a month or year
+        /// picked meanwhile is loaded once that ends.
         /// </summary>
         private async void ReloadLis()
         {
             if (Carregando) return;
             Carregando = true;
+            var mes = Mes; var ano = Ano;
             try
             {
                 var result = await WebServices.GetHistoric("null", Mes.Valor, Ano);
@@ -199,6 +202,7 @@ namespace DaldeVel.ViewModels
             finally
             {
                 Carregando = false;
+                if (Mes != mes || Ano != ano) ReloadLis();
             }
         }
 
