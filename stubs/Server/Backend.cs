@@ -1,5 +1,5 @@
 // Stand-in for the company backend's mobile/v2/*.php endpoints: each answer is computed from the
-// data it holds (Db), by the rules the app relies on, in the form WebServices (001_DaldeVel) reads:
+// data it holds (Db), by the rules the app relies on, in the form WebServices (DaldeVel) reads:
 // JSON, a literal ("1", "true", "-1"), or an empty body where there is nothing.
 using System.Globalization;
 using System.Security.Cryptography;

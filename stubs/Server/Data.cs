@@ -1,4 +1,4 @@
-// Stand-in for the company backend's tables: the records the app's models (001_DaldeVel/src/Models)
+// Stand-in for the company backend's tables: the records the app's models (DaldeVel/Models)
 // read, with the JSON names they read; flags are kept and sent as 0/1.
 using System.Text.Encodings.Web;
 using System.Text.Json;
