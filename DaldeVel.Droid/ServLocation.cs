@@ -28,9 +28,9 @@ namespace DaldeVel.Droid
         /// Gets one location and uploads it. Returns the status text for the log; errors become
         /// that text and never reach the caller.
         /// </summary>
-        async Task<string> Init()
+        async Task<string> SendLocation()
         {
-            var _return = "Modo entregador: Ativo.";
+            var status = "Modo entregador: Ativo.";
             if (isSending)
             {
                 // Uses only the seconds part of the TimeSpan, so 75 seconds reads as 15.
@@ -43,10 +43,10 @@ namespace DaldeVel.Droid
             {
                 // The busy flag is always cleared in finally, even when a call fails.
                 isSending = true;
-                var locaLocation = await BaseViewModel.GetLocation();
-                if (locaLocation.Item1)
+                var location = await BaseViewModel.GetLocation();
+                if (location.Item1)
                 {
-                    await WebServices.UpPosition(locaLocation.Item2.Latitude, locaLocation.Item2.Longitude);
+                    await WebServices.UpPosition(location.Item2.Latitude, location.Item2.Longitude);
                 }
                 // Updated only on success, so after a failure LastCall keeps its older value.
                 LastCall=DateTime.Now;
@@ -54,13 +54,13 @@ namespace DaldeVel.Droid
             }
             catch (Exception ex)
             {
-                _return = "Modo entregador: Erro ao buscar localização (ServLocation): " + ex;
+                status = "Modo entregador: Erro ao buscar localização (ServLocation): " + ex;
             }
             finally
             {
                 isSending = false;
             }
-            return _return;
+            return status;
         }
         /// <summary>
         /// Starts at construction time, before any upload has happened.
@@ -76,8 +76,8 @@ namespace DaldeVel.Droid
             // Each tick reposts itself only while isStarted. Clearing the flag or removing the
             // callbacks ends the loop.
             runnable = async () => {
-                var _return = await Init();
-                Log.Debug(Constants.TAG, _return);
+                var status = await SendLocation();
+                Log.Debug(Constants.TAG, status);
 
                 Intent intent = new Intent("DaldeVel.Notification.Action");
                 // Local broadcast after every attempt, success or failure, so in-app listeners can

@@ -18,8 +18,8 @@ namespace DaldeVel.Droid.Controls
         /// Constructor form needed when the runtime builds the managed object for an existing Java
         /// instance.
         /// </summary>
-        public NotificationService(IntPtr handle, Android.Runtime.JniHandleOwnership transer)
-            : base(handle, transer)
+        public NotificationService(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+            : base(handle, transfer)
         {
 
         }

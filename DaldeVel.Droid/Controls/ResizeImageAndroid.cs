@@ -66,19 +66,19 @@ namespace DaldeVel.Droid.Controls
                         var width = opts.OutWidth;
                         var height = opts.OutHeight;
 
-                        var max_ = Math.Max(width, height);
+                        var longerSide = Math.Max(width, height);
                         // The limit overrides percent. Example: a 4000x3000 image with max 1000
                         // gives percent 0.25, so the target is 1000x750.
-                        if (max_ > max)
-                            percent = (float)max / max_;
+                        if (longerSide > max)
+                            percent = (float)max / longerSide;
 
 
-                        var width_ = (int)(width * percent);
-                        var height_ = (int)(height * percent);
+                        var targetWidth = (int)(width * percent);
+                        var targetHeight = (int)(height * percent);
 
                         // Decodes at a power-of-two reduction first, then scales exactly, which
                         // keeps peak memory down.
-                        opts.InSampleSize = CalculateInSampleSize(opts, width_, height_);
+                        opts.InSampleSize = CalculateInSampleSize(opts, targetWidth, targetHeight);
                         opts.InJustDecodeBounds = false;
 
                         var bmp = BitmapFactory.DecodeFile(filePath, opts);
@@ -88,18 +88,18 @@ namespace DaldeVel.Droid.Controls
                         }
 
                         // resize to desired dimensions
-                        if (width_ != bmp.Width || height_ != bmp.Height)
+                        if (targetWidth != bmp.Width || targetHeight != bmp.Height)
                         {
-                            bmp = Bitmap.CreateScaledBitmap(bmp, width_, height_, true);
+                            bmp = Bitmap.CreateScaledBitmap(bmp, targetWidth, targetHeight, true);
                         }
 
                         // A 90 or 270 degree turn swaps the target sides. Only the local variables
                         // change; the bitmap is rotated below.
                         if (rotation % 180 == 90)
                         {
-                            var temp = width_;
-                            width_ = height_;
-                            height_ = temp;
+                            var temp = targetWidth;
+                            targetWidth = targetHeight;
+                            targetHeight = temp;
                         }
 
                         if (rotation != 0)
@@ -107,17 +107,17 @@ namespace DaldeVel.Droid.Controls
                             var matrix = new Matrix();
                             matrix.PostRotate(rotation);
 
-                            using (var bmp1 = Bitmap.CreateBitmap(bmp, 0, 0, bmp.Width, bmp.Height, matrix, true))
+                            using (var rotatedBmp = Bitmap.CreateBitmap(bmp, 0, 0, bmp.Width, bmp.Height, matrix, true))
                             {
                                 // FileMode.Create truncates the original, so the source is
                                 // overwritten in place.
                                 using (Stream fs = File.Open(filePath, FileMode.Create, FileAccess.ReadWrite))
                                 {
                                     // PNG is lossless, so Compress ignores quality here.
-                                    bmp1.Compress(Bitmap.CompressFormat.Png, quality, fs);
+                                    rotatedBmp.Compress(Bitmap.CompressFormat.Png, quality, fs);
                                     fs.Close();
                                 }
-                                bmp1.Recycle();
+                                rotatedBmp.Recycle();
                             }
 
                             // Only the in-memory EXIF object is changed; nothing here saves it.

@@ -18,12 +18,12 @@ namespace DaldeVel.Droid.Controls
         /// Starts ServLocation with the START action. On API 26 and above it must be a
         /// foreground-service start, and the service then calls StartForeground.
         /// </summary>
-        public void Start(string Serv)
+        public void Start(string service)
         {
             Context context = global::Android.App.Application.Context;
             startServiceIntent = new Intent(context, typeof(ServLocation));
             startServiceIntent.SetAction("DaldeVel.action.START_SERVICE");
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 // The preference flag is set only on the pre-26 path.
                 Utils.SetRequestingLocationUpdates(context, true);
@@ -47,7 +47,7 @@ namespace DaldeVel.Droid.Controls
         /// <summary>
         /// Sends the STOP action through StartService. Any exception is swallowed.
         /// </summary>
-        public void Stop(string Serv)
+        public void Stop(string service)
         {
             try
             {
