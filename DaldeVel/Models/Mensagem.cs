@@ -16,10 +16,8 @@ namespace DaldeVel.Models
         {
             get
             {
-                var dateTime = Data;
                 // Data is converted to local time before formatting, using the device culture.
-                dateTime = dateTime.ToLocalTime();
-                return dateTime.ToString();
+                return Data.ToLocalTime().ToString();
             }
         }
         public int Delivery_id { get; set; }

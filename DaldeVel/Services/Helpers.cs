@@ -117,7 +117,7 @@ namespace DaldeVel.Services
             string basefile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "config.txt");
             string chave = Path.GetFileName(basefile);
             
-            SimpleUser r = new SimpleUser("", "", false);
+            SimpleUser usuario = new SimpleUser("", "", false);
             if (Acao == Helpers.DadosAcao.Ler)
             {
                 //Le os dados do armazenamento seguro do sistema
@@ -139,7 +139,7 @@ namespace DaldeVel.Services
                 if(dados == "")
                     return new SimpleUser("", "", false);
 
-                r = JsonConvert.DeserializeObject<SimpleUser>(dados);  
+                usuario = JsonConvert.DeserializeObject<SimpleUser>(dados);  
             }
             else if (Acao == DadosAcao.Gravar)
             {
@@ -153,11 +153,10 @@ namespace DaldeVel.Services
             else if(Acao == DadosAcao.Apagar)
             {
                 SecureStorage.Remove(chave);
-                var dados = "";
-                File.WriteAllText(basefile, dados);
+                File.WriteAllText(basefile, "");
             }
 
-            return r;
+            return usuario;
         }
         public enum DadosAcao
         {
@@ -257,12 +256,12 @@ namespace DaldeVel.Services
             //Em teste, busca por entregas com base no ID da delivery, caso esteja disponível exibe ela, caso contrario ignora
             try
             {
-                var locationn = await BaseViewModel.GetLocation();
-                if (locationn.Item1)
+                var location = await BaseViewModel.GetLocation();
+                if (location.Item1)
                 {
                     //Busca no servidor uma nova entrega próxima
 
-                    var response = await WebServices.GetDeliveryAsync(locationn.Item2.Latitude, locationn.Item2.Longitude, ID);
+                    var response = await WebServices.GetDeliveryAsync(location.Item2.Latitude, location.Item2.Longitude, ID);
 
                     if (response.RequestStatus == Request.Status.Ok)
                     {

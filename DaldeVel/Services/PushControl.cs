@@ -37,8 +37,7 @@ namespace DaldeVel.Services
 
         public static async System.Threading.Tasks.Task<string> GetToken()
         {
-            var token = await CrossFirebasePushNotification.Current.GetTokenAsync();
-            return token;
+            return await CrossFirebasePushNotification.Current.GetTokenAsync();
         }
 
     }

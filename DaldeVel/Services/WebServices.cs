@@ -19,7 +19,7 @@ namespace DaldeVel.Services
 
         #region General
 
-        private static async Task<Request<T>> SaveRequest<T>(string requestUri, HttpContent content, string baseUrl = null)
+        private static async Task<Request<T>> PostRequest<T>(string requestUri, HttpContent content, string baseUrl = null)
         {
             using (HttpClient httpClient = new HttpClient())
             {
@@ -113,7 +113,7 @@ namespace DaldeVel.Services
             multiContent.Add(new StringContent(App.VersaoN), "versao");
             multiContent.Add(new StringContent(autologin.ToString()), "autologin");
 
-            return await SaveRequest<User>("login", multiContent);
+            return await PostRequest<User>("login", multiContent);
         }
 
         public static async Task<Request<User>> GetUserAsync(int id)
@@ -122,7 +122,7 @@ namespace DaldeVel.Services
 
             multiContent.Add(new StringContent(string.Format("{0}", id)), "user");
 
-            return await SaveRequest<User>("admlogin", multiContent);
+            return await PostRequest<User>("admlogin", multiContent);
         }
 
         #endregion
@@ -139,7 +139,7 @@ namespace DaldeVel.Services
             multiContent.Add(new StringContent(lng.ToString().Replace(',', '.')), "lng");
             multiContent.Add(new StringContent(string.Format("{{\"versao\": \"{0}\", \"os\": \"{1} - {2}\"}}", App.Versao, Device.RuntimePlatform, DeviceInfo.Version)), "app");
 
-            return await SaveRequest<List<DeliveryHome>>("getnewdelivery", multiContent);
+            return await PostRequest<List<DeliveryHome>>("getnewdelivery", multiContent);
         }
 
         public static async Task<Request<DeliveryHome>> GetDeliveryAsync(double lat, double lng, int id)
@@ -153,7 +153,7 @@ namespace DaldeVel.Services
             multiContent.Add(new StringContent(id.ToString().Replace(',', '.')), "id");
             multiContent.Add(new StringContent(string.Format("{{\"versao\": \"{0}\", \"os\": \"{1} - {2}\"}}", App.Versao, Device.RuntimePlatform, DeviceInfo.Version)), "app");
 
-            return await SaveRequest<DeliveryHome>("getnewdelivery", multiContent);
+            return await PostRequest<DeliveryHome>("getnewdelivery", multiContent);
         }
 
         public static async Task<Request<DeliveryHome>> GetDeliveryHomeAsync(int delivery)
@@ -162,7 +162,7 @@ namespace DaldeVel.Services
 
             multiContent.Add(new StringContent(delivery.ToString()), "delivery");
 
-            var resp = await SaveRequest<DeliveryHome>("getdeliveryhome", multiContent);
+            var resp = await PostRequest<DeliveryHome>("getdeliveryhome", multiContent);
             if (resp.RequestStatus != Request.Status.Ok) resp.Dados = new DeliveryHome();
 
             return resp;
@@ -174,7 +174,7 @@ namespace DaldeVel.Services
 
             multiContent.Add(new StringContent(delivery.ToString()), "delivery");
 
-            var resp = await SaveRequest<List<DeliveryAddress>>("getdeliveryaddress", multiContent);
+            var resp = await PostRequest<List<DeliveryAddress>>("getdeliveryaddress", multiContent);
             if (resp.RequestStatus != Request.Status.Ok) resp.Dados = new List<DeliveryAddress>();
 
             return resp;
@@ -189,7 +189,7 @@ namespace DaldeVel.Services
             multiContent.Add(new StringContent(Helpers.CurrentVehicle.Id.ToString()), "vehicle");
             multiContent.Add(new StringContent(delivery.ToString()), "delivery");
             multiContent.Add(new StringContent(JsonConvert.SerializeObject(location)), "position");
-            var resp = await SaveRequest<Delivery>("setnewdeliveryman", multiContent);
+            var resp = await PostRequest<Delivery>("setnewdeliveryman", multiContent);
             if (resp.RequestStatus != Request.Status.Ok) resp.Dados = new Delivery();
 
             return resp;
@@ -206,7 +206,7 @@ namespace DaldeVel.Services
             multiContent.Add(new StringContent(longitude.ToString().Replace(',', '.')), "lng");
             multiContent.Add(new StringContent(string.Format("{{\"versao\": \"{0}\", \"os\": \"{1} - {2}\"}}", App.Versao, Device.RuntimePlatform, DeviceInfo.Version)), "app");
 
-            await SaveRequest<Task>("setposition", multiContent);
+            await PostRequest<Task>("setposition", multiContent);
         }
 
         public static async Task<int> SetStatusAsync(int status, Location location, int progress, string ponto = "", string alerta = "", string code = "")
@@ -227,7 +227,7 @@ namespace DaldeVel.Services
                     multiContent.Add(new StringContent(code), "code");
                     if (progress > 0) multiContent.Add(new StringContent(progress.ToString()), "progress");
 
-                    var resp = await SaveRequest<int>("setstatus", multiContent);
+                    var resp = await PostRequest<int>("setstatus", multiContent);
                     return resp.Dados;
                 }
             }
@@ -350,7 +350,7 @@ namespace DaldeVel.Services
 
             multiContent.Add(new StringContent(email), "email");
 
-            return await SaveRequest<bool>("postrecoverypass", multiContent);
+            return await PostRequest<bool>("postrecoverypass", multiContent);
         }
 
         public static async Task<Veiculo> RegisterVehicle(Veiculo veiculo, System.IO.Stream Doc)
@@ -587,7 +587,7 @@ namespace DaldeVel.Services
 
             multiContent.Add(new StringContent(Helpers.CurrentUser.ID.ToString()), "user");
 
-            return await SaveRequest<List<DeliveryHome>>("getmydelivery", multiContent);
+            return await PostRequest<List<DeliveryHome>>("getmydelivery", multiContent);
         }
 
         public static async Task<Config> GetConfig()
@@ -651,7 +651,7 @@ namespace DaldeVel.Services
                 multiContent.Add(new StringContent(string.Format("{0}", mes)), "mes");
                 multiContent.Add(new StringContent(string.Format("{0}", ano)), "ano");
 
-                var resp = await SaveRequest<List<DeliveryHome>>("gethistoric", multiContent);
+                var resp = await PostRequest<List<DeliveryHome>>("gethistoric", multiContent);
                 if (resp.RequestStatus != Request.Status.Ok) resp.Dados = new List<DeliveryHome>();
 
                 return resp;
@@ -722,12 +722,6 @@ namespace DaldeVel.Services
                 HttpResponseMessage response = await client.PostAsync("refusedelivery.php", multiContent);
                 string content = await response.Content.ReadAsStringAsync();
 
-                JsonSerializerSettings settings = new JsonSerializerSettings
-                {
-                    NullValueHandling = NullValueHandling.Ignore,
-                    MissingMemberHandling = MissingMemberHandling.Ignore
-                };
-
                 return content == "1";
             }
         }
@@ -765,11 +759,6 @@ namespace DaldeVel.Services
 
                     HttpResponseMessage response = await client.PostAsync("seterror.php", multiContent);
                     string content = await response.Content.ReadAsStringAsync();
-                    JsonSerializerSettings settings = new JsonSerializerSettings
-                    {
-                        NullValueHandling = NullValueHandling.Ignore,
-                        MissingMemberHandling = MissingMemberHandling.Ignore
-                    };
                 }
             }
             catch (Exception ex)
