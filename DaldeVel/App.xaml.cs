@@ -109,15 +109,15 @@ namespace DaldeVel
         {
             if (CrossAppShortcuts.IsSupported)
             {
-                List<Shortcut> shortCurts = await CrossAppShortcuts.Current.GetShortcuts();
+                List<Shortcut> shortcuts = await CrossAppShortcuts.Current.GetShortcuts();
 
 
                 // Shortcuts are matched by label, so renaming a label adds a second shortcut on
                 // devices that already have the old one.
-                if (shortCurts.FirstOrDefault(prop => prop.Label == "Meus Ganhos") == null)
+                if (shortcuts.FirstOrDefault(prop => prop.Label == "Meus Ganhos") == null)
                 {
                     // Meus Ganhos
-                    Shortcut cartao = new Shortcut()
+                    Shortcut ganhos = new Shortcut()
                     {
                         Label = "Meus Ganhos",
                         Description = "Conferir meus ganhos",
@@ -125,13 +125,13 @@ namespace DaldeVel
                         Uri = AppLink + "GanhosView"
                     };
 
-                    await CrossAppShortcuts.Current.AddShortcut(cartao);
+                    await CrossAppShortcuts.Current.AddShortcut(ganhos);
                 }
 
-                if (shortCurts.FirstOrDefault(prop => prop.Label == "Minhas Entregas") == null)
+                if (shortcuts.FirstOrDefault(prop => prop.Label == "Minhas Entregas") == null)
                 {
                     // Minhas Entregas
-                    Shortcut Historico = new Shortcut()
+                    Shortcut historico = new Shortcut()
                     {
                         Label = "Minhas Entregas",
                         Description = "Conferir minhas entregas",
@@ -139,7 +139,7 @@ namespace DaldeVel
                         Uri = AppLink + "HistoricoView"
                     };
 
-                    await CrossAppShortcuts.Current.AddShortcut(Historico);
+                    await CrossAppShortcuts.Current.AddShortcut(historico);
                 }
             }
         }

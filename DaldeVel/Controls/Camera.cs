@@ -18,7 +18,7 @@ namespace DaldeVel.Controls
         
         static string PhotoPath;
 
-        static IResizeImage ri { get; set; }
+        static IResizeImage resizer { get; set; }
 
         /// <summary>
         /// Returns null when capture is cancelled, unsupported or denied; failures are caught,
@@ -28,14 +28,14 @@ namespace DaldeVel.Controls
         {
             // Resolved per call from the platform project; null here throws inside the try and
             // returns null.
-            ri = DependencyService.Get<IResizeImage>();
+            resizer = DependencyService.Get<IResizeImage>();
 
             FileResult photo = null;
             try
             {
                 photo = await MediaPicker.CapturePhotoAsync();
                 // A cancelled capture gives a null photo, which throws here and is caught.
-                await ri.Resize(photo.FullPath, percent, max, quality);
+                await resizer.Resize(photo.FullPath, percent, max, quality);
                 await LoadPhotoAsync(photo);
             }
             catch (FeatureNotSupportedException)

@@ -132,7 +132,7 @@ namespace DaldeVel.Controls
                 // exceptions through.
                 if (PropertyChanged != null)
                 {
-                    PropertyChanged(this, new PropertyChangedEventArgs($"{nameof(PolylineCoordinatesProperty)}"));
+                    PropertyChanged(this, new PropertyChangedEventArgs(nameof(PolylineCoordinatesProperty)));
                     this.UseMap(ActionMap.Focus);
                 }
 

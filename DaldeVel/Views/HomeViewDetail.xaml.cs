@@ -74,8 +74,7 @@ namespace DaldeVel.Views
          }
         private async void MudarVeiculo(object sender, EventArgs e)
         {
-            PopupPage page = new VeiculosPopupView();
-            await PopupNavigation.Instance.PushAsync(page, true);
+            await PopupNavigation.Instance.PushAsync(new VeiculosPopupView(), true);
         }
     }
 }

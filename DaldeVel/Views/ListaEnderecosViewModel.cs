@@ -58,9 +58,9 @@ namespace DaldeVel.Views
 
         public void MudarSelecao(DeliveryAddress address)
         {
-            var home = MyDelivery;
+            var delivery = MyDelivery;
             address.Selecionado = !address.Selecionado;
-            MyDelivery = home;
+            MyDelivery = delivery;
         }
         public ICommand GoCommand => new Command(async (e) =>
         {

@@ -26,8 +26,8 @@ namespace DaldeVel.Views
                 // Ready gives "Ativo". Otherwise the model is appended, for example "Inativo - "
                 // plus the model name.
                 CurrentHome.Titulo = CurrentHome.Ready ? "Ativo" : "Inativo - " + car.Modelo;
-                var Local = await LocalServices.Instance;
-                await Local.SaveConfigAsync();
+                var local = await LocalServices.Instance;
+                await local.SaveConfigAsync();
                 // This pops every open popup, not only this one.
                 await PopupNavigation.Instance.PopAllAsync(true);
             }
@@ -59,11 +59,11 @@ namespace DaldeVel.Views
             {
                 try
                 {
-                    var List = await WebServices.GetMyVehicles();
+                    var veiculos = await WebServices.GetMyVehicles();
                     // A null result keeps the empty list.
-                    if (List != null)
+                    if (veiculos != null)
                     {
-                        ListVeiculos = new ObservableCollection<Veiculo>(List);
+                        ListVeiculos = new ObservableCollection<Veiculo>(veiculos);
                     }
                 }
                 catch (Exception e)

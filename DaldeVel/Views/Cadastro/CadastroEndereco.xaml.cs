@@ -32,21 +32,21 @@ namespace DaldeVel.Views.Cadastro
                 if (cep != null && cep.Length == 10)
                 {
                     var user = vm.U;
-                    var json = await Services.WebServices.GetCEP(cep.Replace(".", "").Replace("-", ""));
-                    if (json != null)
+                    var endereco = await Services.WebServices.GetCEP(cep.Replace(".", "").Replace("-", ""));
+                    if (endereco != null)
                     {
-                        user.Endereco = Rua.Text = json.Logradouro;
-                        user.Bairro = Bairro.Text = json.Bairro;
-                        user.Cidade = Cidade.Text = json.Localidade;
-                        user.Estado = json.Uf;
+                        user.Endereco = Rua.Text = endereco.Logradouro;
+                        user.Bairro = Bairro.Text = endereco.Bairro;
+                        user.Cidade = Cidade.Text = endereco.Localidade;
+                        user.Estado = endereco.Uf;
 
                         // The state list holds SP twice, so when Uf is SP the loop selects the
                         // later match.
-                        foreach (var p in Estado.Items)
+                        foreach (var uf in Estado.Items)
                         {
-                            if (p.ToString() == json.Uf)
+                            if (uf.ToString() == endereco.Uf)
                             {
-                                this.Estado.SelectedItem = p;
+                                this.Estado.SelectedItem = uf;
                             }
                         }
                         vm.U = user;
