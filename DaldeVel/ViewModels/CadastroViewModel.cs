@@ -126,7 +126,7 @@ namespace DaldeVel.ViewModels
         /// Chamado pelo TermoView ("Li e Concordo"): aceita os termos, salva a última parte (a conta
         /// fica aguardando aprovação), guarda o login e abre o HomeView.
         /// </summary>
-        public async void FinalizarCommand()
+        public async void Finalizar()
         {
             Carregando = true;
             try

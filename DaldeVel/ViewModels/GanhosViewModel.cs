@@ -67,16 +67,16 @@ namespace DaldeVel.ViewModels
                 }
             }
         }
-        private async void AbrirDelivery(Pagamento delivery)
+        private async void AbrirDelivery(Pagamento pagamento)
         {
             Carregando = true;
             try
             {
-                var rq = await WebServices.GetDeliveryHomeAsync(delivery.Id_delivery);
+                var rq = await WebServices.GetDeliveryHomeAsync(pagamento.Id_delivery);
                 if (rq.RequestStatus == Request.Status.Ok)
                 {
                     var del = rq.Dados;
-                    var addresses = await WebServices.GetDeliveryAddress(delivery.Id_delivery);
+                    var addresses = await WebServices.GetDeliveryAddress(pagamento.Id_delivery);
                     if (addresses.RequestStatus != Request.Status.Ok)
                     {
                         await DisplayAlert("Ooops", "Ocorreu uma falha ao conectar com o servidor, verifique sua rede e tente novamente", "Ok");

@@ -102,7 +102,7 @@ namespace DaldeVel.ViewModels
             set
             {
                 SetProperty(ref mes, value);
-                ReloadLis();
+                ReloadList();
             }
         }
         public int Ano
@@ -111,7 +111,7 @@ namespace DaldeVel.ViewModels
             set
             {
                 SetProperty(ref ano, value);
-                ReloadLis();
+                ReloadList();
             }
         }
 
@@ -163,7 +163,7 @@ namespace DaldeVel.ViewModels
             finally
             {
                 Carregando = false;
-                if (Mes != mes || Ano != ano) ReloadLis();
+                if (Mes != mes || Ano != ano) ReloadList();
             }
 
         }
@@ -172,7 +172,7 @@ namespace DaldeVel.ViewModels
         /// Skips the call while a load or a delivery opening is in progress; a month or year
         /// picked meanwhile is loaded once that ends.
         /// </summary>
-        private async void ReloadLis()
+        private async void ReloadList()
         {
             if (Carregando) return;
             Carregando = true;
@@ -182,8 +182,7 @@ namespace DaldeVel.ViewModels
                 var result = await WebServices.GetHistoric("null", Mes.Valor, Ano);
                 if (result.RequestStatus == Request.Status.Ok)
                 {
-                    var lis = result.Dados;
-                    ListDelivery = new ObservableCollection<DeliveryHome>(lis);
+                    ListDelivery = new ObservableCollection<DeliveryHome>(result.Dados);
                     return;
                 }
                 else if (result.RequestStatus == Request.Status.Empy)
@@ -202,7 +201,7 @@ namespace DaldeVel.ViewModels
             finally
             {
                 Carregando = false;
-                if (Mes != mes || Ano != ano) ReloadLis();
+                if (Mes != mes || Ano != ano) ReloadList();
             }
         }
 
@@ -215,7 +214,7 @@ namespace DaldeVel.ViewModels
 
         /// <summary>
         /// Carregando starts true, so the Mes and Ano setters skip their reloads, and Carregando =
-        /// false lets the final explicit ReloadLis run once with both values set.
+        /// false lets the final explicit ReloadList run once with both values set.
         /// </summary>
         private void Init()
         {
@@ -223,7 +222,7 @@ namespace DaldeVel.ViewModels
             Mes = Calendario.Meses[DateTime.Now.Month - 1];
             Ano = DateTime.Now.Year;
             Carregando = false;
-            ReloadLis();
+            ReloadList();
         }
     }
 }

@@ -118,11 +118,11 @@ namespace DaldeVel.ViewModels
             get => mostrarEntregas;
             set => SetProperty(ref mostrarEntregas, value);
         }
-        private bool _carregando;
+        private bool carregandoLista;
         public bool CLista
         {
-            get => _carregando;
-            set => SetProperty(ref _carregando, value);
+            get => carregandoLista;
+            set => SetProperty(ref carregandoLista, value);
         }
         public ICommand MostrarEntregasCommand => new Command(async e => 
         {
@@ -164,15 +164,15 @@ namespace DaldeVel.ViewModels
         public ICommand DeliverySelectCommand => new Command<DeliveryHome>(i => DeliverySelect(i));
 
 
-        public void DeliverySelect(DeliveryHome i, bool change = true)
+        public void DeliverySelect(DeliveryHome selected, bool change = true)
         {
             try
             {
                 // Selecting the delivery that is already active is a no-op. Null or a missing ID
                 // throws inside First and is only logged.
-                if (i?.ID == MyDelivery.ID) return;
+                if (selected?.ID == MyDelivery.ID) return;
                 MostrarEntregas = false;
-                var delivery = Deliveries.First(d => d.ID == i.ID);
+                var delivery = Deliveries.First(d => d.ID == selected.ID);
                 delivery.Ativa = true;
                 MyDelivery = delivery;
                 FocoUserAdresse(MyDelivery.Addresses);
@@ -403,11 +403,11 @@ namespace DaldeVel.ViewModels
             }
             DeliverySelect(Deliveries[0], false);
         }
-        private void SetStatus(DeliveryHome status)
+        private void SetStatus(DeliveryHome delivery)
         {
             // A stored progress of -100 is shown as -40. With -40, step is 0 and addressStep is
             // -40, so the UI shows the "Destino" state, and "next" treats it as going to point 0.
-            StepProgress = status.Progresso == -100 ? -40 : status.Progresso;
+            StepProgress = delivery.Progresso == -100 ? -40 : delivery.Progresso;
             var step = StepProgress / 100;
             var addressStep = StepProgress % 100;
             if (addressStep == 0)
@@ -478,11 +478,11 @@ namespace DaldeVel.ViewModels
         }
 
         /// <summary>
-        /// p is the point index, s is the status code sent to the server, and prog is the new
-        /// progress value. check enables the DistanciaMax proximity test, and the courier can
+        /// ponto is the point index, status is the status code sent to the server, and prog is the
+        /// new progress value. check enables the DistanciaMax proximity test, and the courier can
         /// override it with a confirmation dialog.
         /// </summary>
-        private async Task<RetrunStatus> SetStatusWeb(int p, int s, int prog, bool check = false)
+        private async Task<RetrunStatus> SetStatusWeb(int ponto, int status, int prog, bool check = false)
         {
 
             RetrunStatus result;
@@ -498,38 +498,38 @@ namespace DaldeVel.ViewModels
                     var pos = await GetLocation();
                     string alerta = "";
                     // Without check, the status is accepted at once. With check and no location
-                    // fix, st stays false and the result is Distante.
-                    bool st = !check;
+                    // fix, prosseguir stays false and the result is Distante.
+                    bool prosseguir = !check;
                     double dist = 0;
                     if (check && pos.Item1)
                     {
-                        dist = DistPontos(MyDelivery.GetAddress(p).Latitude, MyDelivery.GetAddress(p).Longitude, pos.Item2.Latitude, pos.Item2.Longitude, DistType.Metro);
-                        st = dist <= DistanciaMax;
-                        if (!st)
+                        dist = DistPontos(MyDelivery.GetAddress(ponto).Latitude, MyDelivery.GetAddress(ponto).Longitude, pos.Item2.Latitude, pos.Item2.Longitude, DistType.Metro);
+                        prosseguir = dist <= DistanciaMax;
+                        if (!prosseguir)
                         {
                             // The alert text records the measured distance, for example
                             // "Entregador a 742m". It is sent to the server even when the courier
                             // confirms the override.
                             alerta = $"Entregador a {Math.Round(dist, 0)}m do ponto (Aguardando Atendimento)";
-                            st = await DisplayAlert("I9", "Você não está perto do ponto, deseja mudar o status da entrega mesmo assim?", "Sim", "Não");
+                            prosseguir = await DisplayAlert("I9", "Você não está perto do ponto, deseja mudar o status da entrega mesmo assim?", "Sim", "Não");
                         }
                     }
 
                     string code = "";
-                    if (st)
+                    if (prosseguir)
                     {
                         
                         // A confirmation code is asked for only on return routes when completing
-                        // (s == 3). An empty or cancelled prompt aborts with Cancelado, and
+                        // (status == 3). An empty or cancelled prompt aborts with Cancelado, and
                         // nothing is sent.
-                        if (MyDelivery.Retorno && s == 3)
+                        if (MyDelivery.Retorno && status == 3)
                         {
                             if (MyDelivery.Retorno)
                                 code = await DisplayPromptAsync("Código de verificação", $"Converse com o lojista e peça o código de confirmação da rota ID: {MyDelivery.ID}",
                                 "Confirmar", "Voltar", "A1B2C", 6, Keyboard.Text);
                             if (String.IsNullOrEmpty(code)) return RetrunStatus.Cancelado;
                         }
-                        int checkStatus = await WebServices.SetStatusAsync(s, pos.Item2, prog, $"{p}", alerta, code);
+                        int checkStatus = await WebServices.SetStatusAsync(status, pos.Item2, prog, $"{ponto}", alerta, code);
                         
                         // The server answers 1 for success and -1 for an invalid code; any other
                         // value is treated as an error.
@@ -844,11 +844,11 @@ namespace DaldeVel.ViewModels
 
         private async void Buscar()
         {
-            bool teste = false;
+            bool podeIniciar = false;
             // Inactive with an active delivery means there is nothing to search for.
             if(Ready == false && HasDelivery)return;
-            teste = await CheckStart();
-            if (!teste)
+            podeIniciar = await CheckStart();
+            if (!podeIniciar)
             {
                 Ready = false;
                 return;
@@ -862,7 +862,7 @@ namespace DaldeVel.ViewModels
 
             // This polls for offers every App.Delay until the courier goes inactive or an offer is
             // found. It stops for good on a missing location fix or a mock location.
-            while (Ready && !HasDelivery && teste)
+            while (Ready && !HasDelivery && podeIniciar)
             {
                 try
                 {
@@ -884,25 +884,25 @@ namespace DaldeVel.ViewModels
                         break;
                     }
 
-                    Request<List<DeliveryHome>> teste2 = await WebServices.GetDeliveryAsync(Posicao.Latitude, Posicao.Longitude);
-                    if (teste2.RequestStatus == Request.Status.Ok)
+                    Request<List<DeliveryHome>> ofertas = await WebServices.GetDeliveryAsync(Posicao.Latitude, Posicao.Longitude);
+                    if (ofertas.RequestStatus == Request.Status.Ok)
                     {
                         SetStatus(Status.Ok, "Fucionando corretamente");
                         // Only the first offer is shown. The return exits the loop, and searching
                         // resumes later through ReturnDelivery.
-                        foreach (var d in teste2.Dados)
+                        foreach (var d in ofertas.Dados)
                         {
                             ShowNewDelivery(d);
                             return;
                         }
                     }
-                    else if (teste2.RequestStatus == Request.Status.Empy)
+                    else if (ofertas.RequestStatus == Request.Status.Empy)
                     {
                         SetStatus(Status.Ok, "Fucionando corretamente");
                     }
-                    else if (teste2.RequestStatus == Request.Status.Error)
+                    else if (ofertas.RequestStatus == Request.Status.Error)
                     {
-                        SetStatus(Status.Error, $"Conexão com falha:\nGet Delivery: " + teste2.Exception.Message);
+                        SetStatus(Status.Error, $"Conexão com falha:\nGet Delivery: " + ofertas.Exception.Message);
                     }
                     
                     await Task.Delay(App.Delay);

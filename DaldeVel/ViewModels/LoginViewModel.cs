@@ -106,8 +106,7 @@ namespace DaldeVel.ViewModels
                         }else
                         {
                             //Conta nao concluida
-                            var c = await DisplayAlert("Ooops", "Sua conta não está concluida ainda, use o campo 'Criar Conta' para concluir seu cadastro\nDesejacontinuar o cadastro agora?", "Sim", "Não");
-                            if (c)
+                            if (await DisplayAlert("Ooops", "Sua conta não está concluida ainda, use o campo 'Criar Conta' para concluir seu cadastro\nDesejacontinuar o cadastro agora?", "Sim", "Não"))
                                 await App.Current.MainPage.Navigation.PushAsync(new CadastroView(user));
                         }
                         break;
@@ -121,8 +120,7 @@ namespace DaldeVel.ViewModels
                         break;
                     case Request.Status.Error:
                         // resp.Exception is only read if the user asks for details.
-                        var okk = await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não");
-                        if (okk)
+                        if (await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não"))
                             await DisplayAlert("Erro", resp.Exception.Message, "Ok");
 
                         Pass = "";
@@ -148,8 +146,7 @@ namespace DaldeVel.ViewModels
         {
             try
             {
-                var token = await PushControl.GetToken();
-                user.Id_push = token;
+                user.Id_push = await PushControl.GetToken();
 
                 await WebServices.UpPushID(user.Id_push);
             }
@@ -260,16 +257,14 @@ namespace DaldeVel.ViewModels
                                 else
                                 {
                                     //Conta não concluida 
-                                    var c = await DisplayAlert("Ooops", "Sua conta não está concluida, finalize o cadastro antes de continuar \nDesejacontinuar o cadastro agora?", "Sim", "Não");
-                                    if (c)
+                                    if (await DisplayAlert("Ooops", "Sua conta não está concluida, finalize o cadastro antes de continuar \nDesejacontinuar o cadastro agora?", "Sim", "Não"))
                                         await App.Current.MainPage.Navigation.PushAsync(new CadastroView(user));
                                 }
                             }
                             else if (user != null && user.ID == 0)
                             {
                                 // With ID 0 the error text is read from Nome_visivel.
-                                var connw = await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não");
-                                if (connw)
+                                if (await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não"))
                                     await DisplayAlert("Erro", user.Nome_visivel, "Ok");
                             }
                             else
@@ -288,8 +283,7 @@ namespace DaldeVel.ViewModels
                             break;
                         case Request.Status.Error:
                             // The details are the request's exception, as in the typed login.
-                            var okk = await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não");
-                            if (okk)
+                            if (await DisplayAlert("Ooops", "Erro ao realizar o login, verifique sua conexão e tente novamente.\nDeseja ver mais detalhe sobre o erro", "Sim", "Não"))
                                 await DisplayAlert("Erro", resp.Exception.Message, "Ok");
                             break;
                         default:

@@ -73,7 +73,7 @@ namespace DaldeVel.ViewModels
         public ICommand AlterarImgCommand => new Command<object>(async (e) =>
         {
             //Obtém o campo de img informado
-            string foto = e as string;
+            string tipo = e as string;
 
             try
             {
@@ -87,7 +87,7 @@ namespace DaldeVel.ViewModels
 
                 FileResult img;
                 //Inicia o processo de captura da imagem
-                if (foto == "profile")
+                if (tipo == "profile")
                 {
                    // A "profile" photo is taken at lower quality and size than a document photo.
                    img = await Camera.TakePhotoAsync(0.6f, 1000, 60);
@@ -107,11 +107,11 @@ namespace DaldeVel.ViewModels
                 Img = img;
 
                 // The command parameter is sent as the image type together with the photo stream.
-                var resultado = await WebServices.PostUpImg(await Img.OpenReadAsync(), foto);
+                var resultado = await WebServices.PostUpImg(await Img.OpenReadAsync(), tipo);
 
                 if (resultado)
                 {
-                    if (foto == "profile")
+                    if (tipo == "profile")
                     {
                         // Only the profile photo updates the on-screen image and Url_img; this
                         // name follows the p-{ID}.jpg pattern, for example p-12.jpg for ID 12.
@@ -202,7 +202,7 @@ namespace DaldeVel.ViewModels
             U = Helpers.CurrentUser;
             // The photo URL is built from CurrentUser.Url_img, so a new profile photo shows here
             // only after Url_img has been updated.
-            ImgUrl =  ImgUrl = App.UrlBase + App.Painel + "assets/img/docs/" + Helpers.CurrentUser.Url_img;
+            ImgUrl = App.UrlBase + App.Painel + "assets/img/docs/" + Helpers.CurrentUser.Url_img;
             Titulo = "Confira suas informasções " + U.Pf_nome;
             AbrirTela = Helpers.LocalConfig.AbrirTela;
 

@@ -40,7 +40,7 @@ namespace DaldeVel.Views
         public ICommand SairCommand => new Command(async (e) =>
         {
             // Completes registration before any popup is closed.
-            Model.FinalizarCommand();
+            Model.Finalizar();
             // Skips PopAllAsync when no popup is open.
             if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
             {
