@@ -2,6 +2,9 @@
 
 namespace DaldeVel.Droid
 {
+    /// <summary>
+    ///  Class containing all compiled resource references
+    /// </summary>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "12.2.99.54")]
     public partial class Resource {
         static Resource() {
