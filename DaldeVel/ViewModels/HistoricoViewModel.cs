@@ -118,7 +118,7 @@ namespace DaldeVel.ViewModels
         private async void AbrirDelivery(DeliveryHome delivery)
         {
             Carregando = true;
-            var mes = Mes; var ano = Ano;
+            var mesInicial = Mes; var anoInicial = Ano;
             try
             {
                 var rqDelivery = await WebServices.GetDeliveryHomeAsync(delivery.ID);
@@ -163,7 +163,7 @@ namespace DaldeVel.ViewModels
             finally
             {
                 Carregando = false;
-                if (Mes != mes || Ano != ano) ReloadList();
+                if (Mes != mesInicial || Ano != anoInicial) ReloadList();
             }
 
         }
@@ -176,7 +176,7 @@ namespace DaldeVel.ViewModels
         {
             if (Carregando) return;
             Carregando = true;
-            var mes = Mes; var ano = Ano;
+            var mesInicial = Mes; var anoInicial = Ano;
             try
             {
                 var result = await WebServices.GetHistoric("null", Mes.Valor, Ano);
@@ -201,7 +201,7 @@ namespace DaldeVel.ViewModels
             finally
             {
                 Carregando = false;
-                if (Mes != mes || Ano != ano) ReloadList();
+                if (Mes != mesInicial || Ano != anoInicial) ReloadList();
             }
         }
 
